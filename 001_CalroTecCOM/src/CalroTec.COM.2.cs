@@ -14,9 +14,6 @@ using OrderShippingLine = WooCommerceNET.WooCommerce.v2.OrderShippingLine;
 using OrderFeeLine = WooCommerceNET.WooCommerce.v2.OrderFeeLine;
 using ProductMeta = WooCommerceNET.WooCommerce.v2.ProductMeta;
 
-using System.Data.Odbc;
-using System.Data.Sql;
-using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.Common;
 using System.Data.SqlTypes;

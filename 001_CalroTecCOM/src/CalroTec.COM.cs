@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Odbc;
 using System.Data.OleDb;
 using System.IO;
 using WooCommerceNET;
@@ -13,18 +12,8 @@ namespace CalroTec.COM
     /// COM-visible bridge between the local DWKA category table and the shop's REST categories. Set
     /// the URL, key and database properties before calling any method.
     /// </summary>
-    [System.Runtime.InteropServices.ComVisible(true)]
-    public class CentralniInformacijskiSustavCOM
+    public partial class CentralniInformacijskiSustavCOM
     {
-        public string WooCommerce_RestApi_Url { get; set; }
-        public string WooCommerce_RestApi_PublicKey { get; set; }
-        public string WooCommerce_RestApi_SecretKey { get; set; }
-        //dbdat working
-        public string DBDAT_PROVIDER { get; set; }
-        public string DBDAT_DATASOURCE { get; set; }
-        public string DBDAT_INITCATALOG { get; set; }
-        public string DBDAT_USERNAME { get; set; }
-        public string DBDAT_PASSWORD { get; set; }
 
         /// <summary>
         /// Returns the given text if the shop lists at least one category, otherwise "error". A

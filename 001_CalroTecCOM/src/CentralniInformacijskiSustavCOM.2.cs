@@ -13,17 +13,8 @@ namespace CalroTec.COM
     /// properties before calling either method, because both methods build their shop client and
     /// database connection from them on every call.
     /// </summary>
-    [ComVisible(true)]
-    public class CentralniInformacijskiSustavCOM
+    public partial class CentralniInformacijskiSustavCOM
     {
-        public string WooCommerce_RestApi_Url { get; set; }
-        public string WooCommerce_RestApi_PublicKey { get; set; }
-        public string WooCommerce_RestApi_SecretKey { get; set; }
-        public string DBDAT_PROVIDER { get; set; }
-        public string DBDAT_DATASOURCE { get; set; }
-        public string DBDAT_INITCATALOG { get; set; }
-        public string DBDAT_USERNAME { get; set; }
-        public string DBDAT_PASSWORD { get; set; }
 
         /// <summary>
         /// pvar_call 1 pushes the single DWOZ row keyed by pvar_dwoz_sif to the shop. pvar_call 2

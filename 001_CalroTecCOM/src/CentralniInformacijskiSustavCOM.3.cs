@@ -12,13 +12,8 @@ namespace CalroTec.COM
     /// Credentials and shop address are set as properties by the COM caller before either method is
     /// called.
     /// </summary>
-    [ComVisible(true)]
-    public class CentralniInformacijskiSustavCOM
+    public partial class CentralniInformacijskiSustavCOM
     {
-        public string WooCommerce_RestApi_Url { get; set; }
-        public string WooCommerce_RestApi_PublicKey { get; set; }
-        public string WooCommerce_RestApi_SecretKey { get; set; }
-
 
         /// <summary>
         /// Both dates must be yyyyMMdd strings; shorter or non-numeric input throws before any

@@ -15,16 +15,8 @@ namespace CalroTec.COM
     /// SinkProductAttributeCOM.
     /// </summary>
     [ComVisible(true)]
-    public class CentralniInformacijskiSustavCOM
+    public partial class CentralniInformacijskiSustavCOM
     {
-        public string WooCommerce_RestApi_Url { get; set; }
-        public string WooCommerce_RestApi_PublicKey { get; set; }
-        public string WooCommerce_RestApi_SecretKey { get; set; }
-        public string DBDAT_PROVIDER { get; set; }
-        public string DBDAT_DATASOURCE { get; set; }
-        public string DBDAT_INITCATALOG { get; set; }
-        public string DBDAT_USERNAME { get; set; }
-        public string DBDAT_PASSWORD { get; set; }
         /// <summary>
         /// Returns 1 if any sync step succeeded and 0 otherwise. The database settings and store
         /// settings must be set before the call.
