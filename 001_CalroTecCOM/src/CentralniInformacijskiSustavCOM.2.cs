@@ -411,10 +411,15 @@ namespace CalroTec.COM
             if (pvar_call == 1)
 
             {
-                wl_DPor_dbCommand.CommandText = "SELECT * FROM DPOR WHERE DPOR_SIF = ? ORDER BY DPOR_SIF";
-                wl_DPor_dbCommand.Parameters.AddWithValue("@DPOR_SIF", pvar_dpor_sif ?? "");
+                // The row is read through a command of its own: wl_DPor_dbCommand writes DPOR_WEBID
+                // and DPOR_WEBSLUG while this reader is open.
+                OleDbCommand wl_DPor_SynNew_dbCommand = new OleDbCommand();
+                wl_DPor_SynNew_dbCommand.Connection = wl_DPor_dbConnection;
+                wl_DPor_SynNew_dbCommand.CommandType = System.Data.CommandType.Text;
+                wl_DPor_SynNew_dbCommand.CommandText = "SELECT * FROM DPOR WHERE DPOR_SIF = ? ORDER BY DPOR_SIF";
+                wl_DPor_SynNew_dbCommand.Parameters.AddWithValue("@DPOR_SIF", pvar_dpor_sif ?? "");
 
-                using (OleDbDataReader po_DPor_dataReader = wl_DPor_dbCommand.ExecuteReader())
+                using (OleDbDataReader po_DPor_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
 
                 {
                     if (po_DPor_dataReader.HasRows)
