@@ -33,21 +33,21 @@ namespace CalroTec.COM.Tests
         }
 
         [Fact]
-        public void Attribute_pull_writes_attributes_and_their_terms()
+        public void Attribute_pull_writes_attributes_and_a_row_for_each_term()
         {
             using var rig = new Rig();
-            long id = (long)rig.Post("products/attributes", """{"name":"Materijal"}""")["id"];
-            rig.Post($"products/attributes/{id}/terms", """{"name":"Drvo"}""");
-            rig.Post($"products/attributes/{id}/terms", """{"name":"Metal"}""");
+            long boja = (long)rig.Post("products/attributes", """{"name":"Boja"}""")["id"];
+            long velicina = (long)rig.Post("products/attributes", """{"name":"Velicina"}""")["id"];
+            rig.Post($"products/attributes/{boja}/terms", """{"name":"Crvena"}""");
+            rig.Post($"products/attributes/{velicina}/terms", """{"name":"XL"}""");
 
             Assert.Equal(1, rig.Com.SinkProductAttributeCOM(2));
 
-            var attribute = rig.Sql("SELECT * FROM DWAT").Single();
-            Assert.Equal(new object[] { id.ToString(), "Materijal", "materijal", id }, new[] { attribute["DWAT_SIF"], attribute["DWAT_NAZ"], attribute["DWAT_WEBSLUG"], attribute["DWAT_WEBID"] });
-            var terms = rig.Sql("SELECT * FROM DWAP ORDER BY DWAP_WEBID");
-            Assert.Equal(new[] { "Drvo", "Metal" }, terms.Select(t => t["DWAP_NTERM"]));
-            Assert.All(terms, t => Assert.Equal(id.ToString(), t["DWAP_ATR"]));
-            Assert.Equal(new object[] { "1", 1L, "drvo" }, new[] { terms[0]["DWAP_TERM"], terms[0]["DWAP_WEBID"], terms[0]["DWAP_WEBSLUG"] });
+            var attribute = rig.Sql("SELECT * FROM DWAT ORDER BY DWAT_WEBID").First();
+            Assert.Equal(new object[] { boja.ToString(), "Boja", "boja", boja }, new[] { attribute["DWAT_SIF"], attribute["DWAT_NAZ"], attribute["DWAT_WEBSLUG"], attribute["DWAT_WEBID"] });
+            var terms = rig.Sql("SELECT DWAP_ATR, DWAP_NTERM, DWAP_TERM, DWAP_WEBSLUG FROM DWAP ORDER BY DWAP_WEBID");
+            Assert.Equal(new[] { boja + "|Crvena", velicina + "|XL" }, terms.Select(t => t["DWAP_ATR"] + "|" + t["DWAP_NTERM"]));
+            Assert.Equal(new object[] { "2", "xl" }, new[] { terms[1]["DWAP_TERM"], terms[1]["DWAP_WEBSLUG"] });
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace CalroTec.COM.Tests
             rig.Post("products/tags", """{"name":"Novo"}""");
             rig.Post("products/tags", """{"name":"Rasprodaja"}""");
 
-            rig.Com.SinkProductTagCOM(2, "");
+            Assert.Equal(1, rig.Com.SinkProductTagCOM(2, ""));
 
             var rows = rig.Sql("SELECT DWOZ_SIF, DWOZ_NAZ, DWOZ_WEBSLUG, DWOZ_WEBID FROM DWOZ ORDER BY DWOZ_WEBID");
             Assert.Equal(new object[] { "2", "Rasprodaja", "rasprodaja", 2L }, rows[1].Values);

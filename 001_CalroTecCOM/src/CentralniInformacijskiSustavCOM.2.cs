@@ -354,6 +354,8 @@ namespace CalroTec.COM
 
                 } //*** wl_isLast
 
+                wl_result = 1;
+
             } //*** pvar_call = 2
 
 
