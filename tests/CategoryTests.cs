@@ -19,6 +19,8 @@ namespace CalroTec.COM.Tests
             rig.Sql(DwkaInsert, "A1", "Stolovi", "P", "a1", 3, "", 0);
             rig.Sql("INSERT INTO DIMG VALUES ('DWKA:A1',1,'C:\\slike\\a1.png'),('DWKA:A1',2,'C:\\slike\\a1.jpg')");
 
+            Assert.Equal(0, rig.Com.SinkProductCategoryCOM(1, "NEMA"));
+            Assert.Single(rig.Get("products/categories").AsArray());
             Assert.Equal(1, rig.Com.SinkProductCategoryCOM(1, "A1"));
 
             var row = rig.Sql("SELECT * FROM DWKA WHERE DWKA_SIF = 'A1'").Single();

@@ -57,10 +57,17 @@ namespace WooCommerceServer
                     {
                         if (method == "POST" && body != null)
                         {
+                            // Categories, tags, attributes, terms and tax classes need a name.
+                            if (name != "products" && name != "orders" && name != "taxes" && string.IsNullOrEmpty((string)body["name"]))
+                            {
+                                return Error(400, "rest_missing_callback_param", "Missing parameter(s): name");
+                            }
                             if (keyField == "id")
                             {
-                                nextIds[name] = nextIds.GetValueOrDefault(name) + 1;
-                                body["id"] = nextIds[name];
+                                // The terms of every attribute share one id sequence.
+                                string sequence = name.EndsWith("/terms") ? "terms" : name;
+                                nextIds[sequence] = nextIds.GetValueOrDefault(sequence) + 1;
+                                body["id"] = nextIds[sequence];
                             }
                             if (body["name"] != null && (keyField == "slug" || string.IsNullOrEmpty((string)body["slug"])))
                             {
