@@ -37,6 +37,10 @@ namespace CalroTec.COM.Tests
         {
             using var rig = new Rig();
             long boja = (long)rig.Post("products/attributes", """{"name":"Boja"}""")["id"];
+            for (int i = 1; i <= 100; i++)
+            {
+                rig.Post("products/attributes", $$"""{"name":"A{{i}}"}""");
+            }
             long velicina = (long)rig.Post("products/attributes", """{"name":"Velicina"}""")["id"];
             rig.Post($"products/attributes/{boja}/terms", """{"name":"Crvena"}""");
             rig.Post($"products/attributes/{velicina}/terms", """{"name":"XL"}""");

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace CalroTec.COM.Tests
@@ -14,7 +15,7 @@ namespace CalroTec.COM.Tests
         public void Push_adds_under_the_parent_with_its_image_then_renames_then_deletes()
         {
             using var rig = new Rig();
-            long parentId = (long)rig.Post("products/categories", """{"name":"Namjestaj"}""")["id"];
+            long parentId = (long)rig.Post("products/categories", """{"name":"Namjestaj","parent":0,"menu_order":0}""")["id"];
             rig.Sql(DwkaInsert, "P", "Namjestaj", "", "", 0, "namjestaj", parentId);
             rig.Sql(DwkaInsert, "A1", "Stolovi", "P", "a1", 3, "", 0);
             rig.Sql("INSERT INTO DIMG VALUES ('DWKA:A1',1,'C:\\slike\\a1.png'),('DWKA:A1',2,'C:\\slike\\a1.jpg')");
@@ -39,6 +40,11 @@ namespace CalroTec.COM.Tests
             rig.Sql("UPDATE DWKA SET DWKA_AKT = 1 WHERE DWKA_SIF = 'A1'");
             Assert.Equal(1, rig.Com.SinkProductCategoryCOM(1, "A1"));
             Assert.Equal("woocommerce_rest_invalid_id", (string)rig.Get("products/categories/" + row["DWKA_WEBID"])["code"]);
+
+            // The shop's parent has no image.
+            rig.Sql("UPDATE DWKA SET DWKA_AKT = 1 WHERE DWKA_SIF = 'P'");
+            Assert.Equal(1, rig.Com.SinkProductCategoryCOM(1, "P"));
+            Assert.Empty(rig.Get("products/categories").AsArray());
         }
 
         [Fact]
@@ -55,6 +61,8 @@ namespace CalroTec.COM.Tests
             var category = rig.Get("products/categories").AsArray().Single();
             Assert.Equal("/slike/b2.png", (string)category["image"]["name"]);
             Assert.EndsWith("/category/B2/B2.png", (string)category["image"]["src"]);
+            SqliteConnection.ClearAllPools();
+            Assert.DoesNotContain(dimg, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
         }
 
         [Fact]

@@ -74,15 +74,34 @@ namespace CalroTec.COM.Tests
         }
 
         [Fact]
-        public void Import_finds_a_guest_partner_by_email()
+        public void Import_finds_a_guest_partner_by_email_and_the_tax_of_an_article_with_no_pack_size()
         {
             using var rig = new Rig();
             rig.Sql("INSERT INTO PART VALUES ('K008',0,'ivo@example.com')");
+            rig.Sql("INSERT INTO DART VALUES ('STOL1','Stol','A','kom','NAM',NULL,'PDV25')");
+            rig.Sql("INSERT INTO DPOR VALUES ('PDV25','',25,0,0,'')");
             int id = PostOrder(rig, email: "ivo@example.com");
 
             rig.Com.GetOrderCOM("MP", id);
 
             Assert.Equal("K008", rig.Sql("SELECT WEBZNAR_PAR FROM WEBZNAR").Single()["WEBZNAR_PAR"]);
+            var line = rig.Sql("SELECT WEBPNAR_POR, WEBPNAR_VBP FROM WEBPNAR WHERE WEBPNAR_POZ = 1").Single();
+            Assert.Equal(new object[] { "PDV25", 200m }, new[] { line["WEBPNAR_POR"], Convert.ToDecimal(line["WEBPNAR_VBP"]) });
+        }
+
+        [Fact]
+        public void Import_that_fails_on_a_line_keeps_no_header_so_a_retry_imports_the_order()
+        {
+            using var rig = new Rig();
+            int id = PostOrder(rig);
+            rig.Sql("CREATE TRIGGER disk_full BEFORE INSERT ON WEBPNAR BEGIN SELECT RAISE(ABORT, 'disk full'); END");
+
+            Assert.Equal(-1, rig.Com.GetOrderCOM("MP", id));
+            Assert.Empty(rig.Sql("SELECT * FROM WEBZNAR"));
+
+            rig.Sql("DROP TRIGGER disk_full");
+            Assert.Equal(1, rig.Com.GetOrderCOM("MP", id));
+            Assert.Equal(3, rig.Sql("SELECT * FROM WEBPNAR").Count);
         }
 
         [Theory]

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace CalroTec.COM.Tests
@@ -35,7 +36,7 @@ namespace CalroTec.COM.Tests
         }
 
         [Fact]
-        public void Analysis_writes_price_in_hundredths_image_count_and_download_flag_for_DART()
+        public void Analysis_writes_price_in_hundredths_image_count_and_download_flag_for_DART_and_one_row_for_a_failure()
         {
             using var rig = new Rig();
             rig.Post("products", """{"name":"Stol","regular_price":"19.99","images":[{"src":"a.jpg"},{"src":"b.jpg"}],"meta_data":[{"key":"_woodmart_product_custom_tab_title","value":"PREUZIMANJA"}]}""");
@@ -46,6 +47,13 @@ namespace CalroTec.COM.Tests
             var rows = rig.Sql("SELECT DWAS_WEB_NAME, DWAS_WEB_CIJENA, DWAS_WEB_IMAGECOUNT, DWAS_WEB_PDFCOUNT FROM DWAS WHERE DWAS_WEB_KEY = 'DART' ORDER BY DWAS_WEB_ID");
             Assert.Equal(new object[] { "Stol", 1999L, 2L, 1L }, rows[0].Values);
             Assert.Equal(new object[] { "Stolica", 500L, 0L, 0L }, rows[1].Values);
+
+            rig.Sql("DELETE FROM DWAS");
+            rig.Com.WooCommerce_RestApi_SecretKey = "wrong";
+            var run = Task.Run(() => rig.Com.AnalizaSinkronizacijeCOM("DART"));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(1, run.Result);
+            Assert.StartsWith("401", (string)rig.Sql("SELECT DWAS_WEB_NAME FROM DWAS").Single()["DWAS_WEB_NAME"]);
         }
 
         [Fact]

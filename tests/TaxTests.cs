@@ -22,6 +22,10 @@ namespace CalroTec.COM.Tests
             Assert.True((bool)rate["compound"] && (bool)rate["shipping"]);
             var row = rig.Sql("SELECT DPOR_WEBID, DPOR_WEBSLUG FROM DPOR").Single();
             Assert.Equal(new object[] { (long)rate["id"], (string)taxClass["slug"] }, row.Values);
+
+            rig.Sql("UPDATE DPOR SET DPOR_WEBID = 0, DPOR_WEBSLUG = ''");
+            Assert.Equal(1, rig.Com.SinkTaxCOM(1, "PDV25"));
+            Assert.Equal(row.Values, rig.Sql("SELECT DPOR_WEBID, DPOR_WEBSLUG FROM DPOR").Single().Values);
         }
 
         [Fact]

@@ -180,7 +180,7 @@ namespace CalroTec.COM
             int lvar_web_imagecount = 0;
             int lvar_web_pdfcount = 0;
 
-            OleDbConnection conn = new OleDbConnection();
+            using OleDbConnection conn = new OleDbConnection();
             if (DBDAT_PROVIDER == "MSSQL")
             {
                 conn.ConnectionString = "Provider=SQLOLEDB;" + "Data Source=" + DBDAT_DATASOURCE + ";" + "Initial Catalog=" + DBDAT_INITCATALOG + ";" + "User ID=" + DBDAT_USERNAME + ";" + "Password=" + DBDAT_PASSWORD + ";" + "";
@@ -223,14 +223,14 @@ namespace CalroTec.COM
                             lvar_web_parent = Convert.ToInt32(category.parent);
                             lvar_web_imagecount = 0;
                             lvar_web_pdfcount = 0;
-                            // Names are cut to 255 characters before the insert.
+                            // Names and slugs are cut to 255 characters before the insert.
                             if (lvar_web_name.Length > 255)
                             {
                                 lvar_web_name = lvar_web_name.Substring(0, 255);
                             }
                             if (lvar_web_slug.Length > 255)
                             {
-                                lvar_web_slug = lvar_web_slug.Substring(0, lvar_web_slug.Length);
+                                lvar_web_slug = lvar_web_slug.Substring(0, 255);
                             }
 
                             //sql string
@@ -326,7 +326,7 @@ namespace CalroTec.COM
                                 // stays 0.
                                 foreach (ProductMeta meta in product.meta_data.ToList())
                                 {
-                                    if (meta.key == "_woodmart_product_custom_tab_title" & (meta.value).ToString() == "PREUZIMANJA")
+                                    if (meta.key == "_woodmart_product_custom_tab_title" && (meta.value)?.ToString() == "PREUZIMANJA")
                                     {
                                         lvar_web_pdfcount = 1;
                                     }
@@ -393,10 +393,9 @@ namespace CalroTec.COM
                         cmd.Parameters.Clear();
                         cmd.Parameters.AddWithValue("@name", lvar_web_name);
                         cmd.ExecuteNonQuery();
-                        // The page number advances here too; otherwise the same failing page would
-                        // be requested again.
-                        br = br + 1;
-                        Parameters_DART["page"] = br.ToString();
+                        // A failure ends the listing after its error row; otherwise a shop that
+                        // keeps failing would be asked for page after page without end.
+                        ll_izlaz = true;
                     }
 
                 }

@@ -77,7 +77,7 @@ namespace CalroTec.COM
             string vlw_imageurl_file = "";
             string vlw_imageurl_http = "";
 
-            OleDbConnection conn = new OleDbConnection();
+            using OleDbConnection conn = new OleDbConnection();
             // Any provider value other than "MSSQL" is treated as an Access file opened through
             // Jet.
             if (DBDAT_PROVIDER == "MSSQL")
@@ -94,7 +94,7 @@ namespace CalroTec.COM
             command.Connection = conn;
             command.CommandType = CommandType.Text;
 
-            OleDbConnection connimg = new OleDbConnection();
+            using OleDbConnection connimg = new OleDbConnection();
             // With pvar_category_dbdatdimg = 1, images are read from a separate DIMG database.
             // Otherwise they are read from the main one.
             if (pvar_category_dbdatdimg == 1)
@@ -241,12 +241,11 @@ namespace CalroTec.COM
                         //AŽURIRAJ
                         var var_wc_category = wc.Category.Get(vlv_webid).GetAwaiter().GetResult();
                         // The image name holds the local file path, so a different path triggers
-                        // an update. If the shop returns no image, this comparison throws and
-                        // result stays 0.
+                        // an update. A shop category with no image counts as a different one.
                         if (var_wc_category.name != vlv_naz
                         || var_wc_category.parent != vlvp_webid
                         || var_wc_category.menu_order != vlv_weborder
-                        || var_wc_category.image.name != vlw_imageurl_file)
+                        || var_wc_category.image?.name != vlw_imageurl_file)
                         {
                             var_wc_category.name = vlv_naz;
                             var_wc_category.parent = Convert.ToUInt32(vlvp_webid);

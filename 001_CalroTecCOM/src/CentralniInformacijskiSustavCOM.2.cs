@@ -41,7 +41,7 @@ namespace CalroTec.COM
 
             DateTime wl_danas = DateTime.Today;
 
-            OleDbConnection wl_DWoz_dbConnection = new OleDbConnection();
+            using OleDbConnection wl_DWoz_dbConnection = new OleDbConnection();
             // Any provider value other than exactly "MSSQL", including null, selects the Jet
             // provider. In that case Data Source is the database file and only the password is
             // used.
@@ -135,6 +135,9 @@ namespace CalroTec.COM
                                             {
                                                 //*** delete product tag
                                                 wc.Tag.Delete(wl_dwoz_webid, true).GetAwaiter().GetResult();
+                                                // The tag is gone, so the AKT delete below is not
+                                                // sent again.
+                                                wl_dwoz_akt = 0;
                                             }
 
                                             wl_query = "";
@@ -160,8 +163,9 @@ namespace CalroTec.COM
                                         }
 
                                         // wl_dwoz_akt still holds the value read before the UPDATE
-                                        // above. A row marked active in this call therefore only
-                                        // has its tag deleted on a later call.
+                                        // above, unless the date window deleted the tag. A row
+                                        // marked active in this call therefore only has its tag
+                                        // deleted on a later call.
                                         if (wl_dwoz_akt == 1)
                                         {
                                             //*** delete product tag
@@ -390,7 +394,7 @@ namespace CalroTec.COM
             string wl_query = "";
 
 
-            OleDbConnection wl_DPor_dbConnection = new OleDbConnection();
+            using OleDbConnection wl_DPor_dbConnection = new OleDbConnection();
             if (DBDAT_PROVIDER == "MSSQL")
                 wl_DPor_dbConnection.ConnectionString = "Provider=SQLOLEDB;" +
                                                      "Data Source=" + DBDAT_DATASOURCE + ";" +
@@ -544,12 +548,13 @@ namespace CalroTec.COM
                             }
                             catch
                             {
-                                //*** do nothing
+                                //*** rates unknown: create none
+                                wl_find_rate = -1;
                             }
 
 
-                            // Also reached when listing the rates threw, because wl_find_rate
-                            // stays 0. A rate is then created even if one already exists.
+                            // Not reached when listing the rates threw, so a rate that already
+                            // exists is not created a second time.
                             if (wl_find_rate == 0)
                             {
 

@@ -174,6 +174,9 @@ namespace CalroTec.COM
                 DBRead.Close();
             }
 
+            // The header and its lines are written in one transaction, so a failure leaves no
+            // header behind and a retry imports the whole order.
+            DBComm.Transaction = DBConn.BeginTransaction();
             try
             {
                 // The async REST call is waited on synchronously. Any HTTP or deserialisation
@@ -791,7 +794,7 @@ namespace CalroTec.COM
                         RpaSmpr = 0;
                         RpaImpr = 0;
                         // The tax amount is gross minus the shop's net, so 125.00 - 100.00 =
-                        // 25.00. It is not recomputed after the local net value replaces RpaVbp.
+                        // 25.00. It is recomputed once the local net value replaces RpaVbp.
                         RpaIp = RpaVsp - RpaVbp;
 
                         RpaWebId = Convert.ToInt32(odi.id);
@@ -825,10 +828,9 @@ namespace CalroTec.COM
                                         RpaPoz = DBReadA["DART_TIP"].ToString() ?? "";
                                         RpaJmAms = DBReadA["DART_JM"].ToString() ?? "";
                                         RpaKat = DBReadA["DART_KAT"].ToString() ?? "";
-                                        // A DBNull pack size makes Convert.ToDecimal throw. The
-                                        // empty catch then swallows it, and any fields after it on
-                                        // that row stay unread.
-                                        RpaPakAms = Convert.ToDecimal(DBReadA["DART_PAK"]);
+                                        // A DBNull pack size counts as no pack size, 0, so the tax
+                                        // code after it is still read.
+                                        RpaPakAms = DBReadA["DART_PAK"] is DBNull ? 0 : Convert.ToDecimal(DBReadA["DART_PAK"]);
                                         RpaDobSif = DBReadA["DART_POR"].ToString() ?? "";
                                     }
                                 }
@@ -909,6 +911,7 @@ namespace CalroTec.COM
                         // 100 / 125 = 20 percent, so 125.00 * 0.80 = 100.00. A rate of -100 would
                         // divide by zero.
                         RpaVbp = RpaVsp * (1 - (((RpaPorStp * 100) / (RpaPorStp + 100)) / 100));
+                        RpaIp = RpaVsp - RpaVbp;
 
                         // The quantity in packs is the quantity divided by the pack size. For
                         // example, 12 pieces with 6 per pack gives 2. It stays 0 when no pack size
@@ -1196,6 +1199,7 @@ namespace CalroTec.COM
                         // This is the same gross-to-net conversion as for item lines. For example,
                         // a shipping gross of 5.00 at a rate of 25 gives a net of 4.00.
                         RpaVbp = RpaVsp * (1 - (((RpaPorStp * 100) / (RpaPorStp + 100)) / 100));
+                        RpaIp = RpaVsp - RpaVbp;
 
                         if (RpaKol > 0)
                         {
@@ -1470,6 +1474,7 @@ namespace CalroTec.COM
                         // This is the same gross-to-net conversion. A negative fee gives a
                         // negative net, which then sets the quantity to 0 below.
                         RpaVbp = RpaVsp * (1 - (((RpaPorStp * 100) / (RpaPorStp + 100)) / 100));
+                        RpaIp = RpaVsp - RpaVbp;
 
                         if (RpaKol > 0)
                         {
@@ -1578,15 +1583,17 @@ namespace CalroTec.COM
                 }
 
 
-                // 1 is set only after the header and all item, shipping and fee lines are written.
-                // This method runs them without a transaction, so rows written before a failure
-                // are not rolled back here.
+                // 1 is set only after the header and all item, shipping and fee lines are written
+                // and committed.
+                DBComm.Transaction.Commit();
                 function_return_value = 1;
             }
             catch
             {
-                // Any exception from the fetch, the header write or a line insert ends here. The
-                // lookups have their own empty catches and never reach this point.
+                // Any exception from the fetch, the header write or a line insert ends here, and
+                // the rows written before it are rolled back. The lookups have their own empty
+                // catches and never reach this point.
+                DBComm.Transaction.Rollback();
                 function_return_value = -1;
             }
             DBConn.Close();

@@ -526,7 +526,6 @@ namespace CalroTec.COM
 
                             getproductscategoriestoconnection_page = getproductscategoriestoconnection_page + 1;
                             getproductscategoriestoconnection_filter["page"] = getproductscategoriestoconnection_page.ToString();
-                            getproductscategoriestoconnection_finish = true;
                         }
                         else
                         {

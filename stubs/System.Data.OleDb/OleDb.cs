@@ -27,9 +27,25 @@ namespace System.Data.OleDb
             Inner.Open();
         }
 
+        public OleDbTransaction BeginTransaction() => new OleDbTransaction(Inner.BeginTransaction());
+
         public void Close() => Inner?.Close();
 
         public void Dispose() => Inner?.Dispose();
+    }
+
+    public class OleDbTransaction
+    {
+        internal OleDbTransaction(SqliteTransaction inner)
+        {
+            Inner = inner;
+        }
+
+        internal SqliteTransaction Inner { get; }
+
+        public void Commit() => Inner.Commit();
+
+        public void Rollback() => Inner.Rollback();
     }
 
     public class OleDbParameterCollection
@@ -51,6 +67,7 @@ namespace System.Data.OleDb
 
         public OleDbConnection Connection { get; set; }
         public CommandType CommandType { get; set; }
+        public OleDbTransaction Transaction { get; set; }
         public OleDbParameterCollection Parameters { get; } = new OleDbParameterCollection();
 
         /// <summary>
@@ -75,6 +92,7 @@ namespace System.Data.OleDb
         private SqliteCommand Bind()
         {
             inner.Connection = Connection.Inner;
+            inner.Transaction = Transaction?.Inner;
             inner.Parameters.Clear();
             for (int i = 0; i < Parameters.Values.Count; i++)
             {
