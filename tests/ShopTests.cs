@@ -36,7 +36,7 @@ namespace CalroTec.COM.Tests
         }
 
         [Fact]
-        public void Analysis_writes_price_in_hundredths_image_count_and_download_flag_for_DART_and_one_row_for_a_failure()
+        public async Task Analysis_writes_price_in_hundredths_image_count_and_download_flag_for_DART_and_one_row_for_a_failure()
         {
             using var rig = new Rig();
             rig.Post("products", """{"name":"Stol","regular_price":"19.99","images":[{"src":"a.jpg"},{"src":"b.jpg"}],"meta_data":[{"key":"_woodmart_product_custom_tab_title","value":"PREUZIMANJA"}]}""");
@@ -51,8 +51,8 @@ namespace CalroTec.COM.Tests
             rig.Sql("DELETE FROM DWAS");
             rig.Com.WooCommerce_RestApi_SecretKey = "wrong";
             var run = Task.Run(() => rig.Com.AnalizaSinkronizacijeCOM("DART"));
-            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
-            Assert.Equal(1, run.Result);
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(1, await run);
             Assert.StartsWith("401", (string)rig.Sql("SELECT DWAS_WEB_NAME FROM DWAS").Single()["DWAS_WEB_NAME"]);
         }
 
