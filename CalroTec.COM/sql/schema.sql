@@ -1,6 +1,6 @@
 -- The tables CentralniInformacijskiSustavCOM reads and writes, with the columns it uses.
 -- Codes, names, slugs, dates and times are text; web ids, flags, positions and counts integers;
--- amounts, rates and quantities decimals. Made with: sqlite3 shop.db < 001_CalroTecCOM/sql/schema.sql
+-- amounts, rates and quantities decimals. Made with: sqlite3 shop.db < CalroTec.COM/sql/schema.sql
 
 -- Product categories
 CREATE TABLE DWKA (
