@@ -1,549 +1,436 @@
 using System;
-using System.Data;
-using System.Data.OleDb;
-using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using Microsoft.Win32;
+using System.Data;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Security.Cryptography;
+using System.ComponentModel;
+
+
 using WooCommerceNET;
 using WooCommerceNET.WooCommerce.v3;
+using OrderShippingLine = WooCommerceNET.WooCommerce.v2.OrderShippingLine;
+using OrderFeeLine = WooCommerceNET.WooCommerce.v2.OrderFeeLine;
+using ProductMeta = WooCommerceNET.WooCommerce.v2.ProductMeta;
+
+using System.Data.OleDb;
+using System.Data.Common;
+using System.Data.SqlTypes;
+using System.Runtime;
 
 namespace CalroTec.COM
 {
-    /// <summary>
-    /// COM clients set the connection properties on this class and then call
-    /// SinkProductAttributeCOM.
-    /// </summary>
-    [ComVisible(true)]
     public partial class CentralniInformacijskiSustavCOM
     {
+        public string WooCommerce_RestApi_Url { get; set; }
+        public string WooCommerce_RestApi_PublicKey { get; set; }
+        public string WooCommerce_RestApi_SecretKey { get; set; }
+        public string WooCommerce_Ftp_UploadPath { get; set; }
+
+        public string DBDAT_PROVIDER { get; set; }
+        public string DBDAT_DATASOURCE { get; set; }
+        public string DBDAT_INITCATALOG { get; set; }
+        public string DBDAT_USERNAME { get; set; }
+        public string DBDAT_PASSWORD { get; set; }
+        public string DBDAT_SHEMA { get; set; }
+
         /// <summary>
-        /// Returns 1 if any sync step succeeded and 0 otherwise. The database settings and store
-        /// settings must be set before the call.
+        /// Returns 1 after the shop order is written back and -1 if anything inside the try fails.
+        /// The database is opened before the try, so connection errors reach the caller as
+        /// exceptions rather than -1.
         /// </summary>
-        public int SinkProductAttributeCOM(int pvar_call = 0, string pvar_dwat_sif = "", string pvar_dwap_timestamp_od = "", string pvar_dwap_timestamp_do = "", int pvar_korisnikid = 0)
+        public int UpdateOrderCOM( int pvar_orderid )
         {
+            RestAPI rest = new RestAPI(this.WooCommerce_RestApi_Url + "/wp-json/wc/v3/", this.WooCommerce_RestApi_PublicKey, this.WooCommerce_RestApi_SecretKey);
+            WCObject wc = new WCObject(rest);
+            int lvar_retval = 0;
+            
+            // A negative id makes Convert.ToUInt32 throw OverflowException here, outside the try,
+            // so the caller gets an exception instead of -1.
+            ulong lvar_orderid = Convert.ToUInt32(pvar_orderid);
+            string lvar_status = "";
+            decimal lvar_shipping_total = 0;
+            decimal lvar_shipping_tax = 0;
 
-            // The store base URL must not end with a slash, because the REST path is added to it
-            // directly.
-            WCObject wc_Api = new WCObject(new RestAPI(WooCommerce_RestApi_Url + "/wp-json/wc/v3/", WooCommerce_RestApi_PublicKey, WooCommerce_RestApi_SecretKey, true));
-
-            //CONNECTION
-            var result = 0;
-            var sql_command = "";
-
-            var dwat_sif = "";
-            var dwat_naz = "";
-            var dwat_akt = 0;
-            // These conversions give 0, and 0 is the marker for a record not yet linked to the
-            // store.
-            var dwat_webid = System.Convert.ToUInt32("0");
-            var dwat_webslug = "";
-
-            var dwap_term = "";
-            var dwap_nterm = "";
-            var dwap_webid = System.Convert.ToUInt32("0");
-            var dwap_webslug = "";
-
-            using (OleDbConnection DBDAT = new OleDbConnection())
+            OleDbConnection conn = new OleDbConnection();
+            if (DBDAT_PROVIDER == "MSSQL")
             {
-                // Only the exact value "MSSQL" selects SQL Server. Any other value, null included,
-                // opens the Jet file given in DBDAT_DATASOURCE.
-                if (DBDAT_PROVIDER == "MSSQL")
-                {
-                    DBDAT.ConnectionString = "Provider=SQLOLEDB;Data Source=" + DBDAT_DATASOURCE + ";Initial Catalog=" + DBDAT_INITCATALOG + ";User ID=" + DBDAT_USERNAME + ";Password=" + DBDAT_PASSWORD + ";";
-                }
-                else
-                {
-                    DBDAT.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DBDAT_DATASOURCE + ";Jet OLEDB:Database Password=" + DBDAT_PASSWORD + ";";
-                }
+                conn.ConnectionString = "Provider=SQLOLEDB;" + "Data Source=" + DBDAT_DATASOURCE + ";" + "Initial Catalog=" + DBDAT_INITCATALOG + ";" + "User ID=" + DBDAT_USERNAME + ";" + "Password=" + DBDAT_PASSWORD + ";" + "";
+            }
+            else
+            {
+                conn.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + DBDAT_DATASOURCE + ";" + "Jet OLEDB:Database Password=" + DBDAT_PASSWORD + ";" + "";
+            }
+            conn.Open();
+            OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = conn;
+            cmd.CommandType = CommandType.Text;
+            
+            try
+            {
+                // Blocks on the async client so a synchronous COM caller receives a plain result.
+                var order = wc.Order.Get(lvar_orderid).GetAwaiter().GetResult();
 
-                // One open connection serves every reader and write in this call. OleDbCommand
-                // needs it open before execution.
-                DBDAT.Open();
 
-                // A second command is used for writes because the select commands are busy with
-                // their open readers.
-                var DBDATExecCommand = new OleDbCommand();
-                DBDATExecCommand.Connection = DBDAT;
-                DBDATExecCommand.CommandType = CommandType.Text;
+                lvar_status = order.status;
 
-                //EXEC
-                if ((pvar_call == 1)) //SINGLE ATTRIBUTE ONLY
+                if (order.shipping_lines.Count > 0)
                 {
-                    using (OleDbCommand DBDATCommand = new OleDbCommand())
+                    // With several shipping lines, the last one's total and tax are the values
+                    // kept.
+                    foreach (OrderShippingLine shipping in order.shipping_lines)
                     {
-                        sql_command = "";
-                        sql_command = sql_command + "SELECT * FROM DWAT WHERE ";
-                        sql_command = sql_command + "DWAT_SIF = ? ";
-                        sql_command = sql_command + "ORDER BY DWAT_SIF";
+                        Convert.ToInt32(shipping.id);
 
-                        DBDATCommand.Connection = DBDAT;
-                        DBDATCommand.CommandType = CommandType.Text;
-                        DBDATCommand.CommandText = sql_command;
-                        // A null code is sent as an empty string. If no row matches, the attribute
-                        // step is skipped and the term query still runs.
-                        DBDATCommand.Parameters.AddWithValue("@DWAT_SIF", pvar_dwat_sif ?? "");
+                        lvar_shipping_total = Convert.ToDecimal(shipping.total);
+                        lvar_shipping_tax = Convert.ToDecimal(shipping.total_tax);
+                    }
+                }
 
-                        using (var DBDATReader = DBDATCommand.ExecuteReader())
+                // A row in WEBZNAR replaces the shop status with the database status. With no row,
+                // the status read from the shop is sent back unchanged. A NULL column reads as an
+                // empty string.
+                cmd.CommandText = "SELECT WEBZNAR_RBR,WEBZNAR_WEB_STATUS FROM WEBZNAR WHERE WEBZNAR_RBR = " + lvar_orderid.ToString();
+                using (OleDbDataReader reader = cmd.ExecuteReader())
+                {
+                    if (reader.HasRows)
+                    {
+                        while (reader.Read())
                         {
-                            if (DBDATReader.HasRows)
-                            {
-                                while (DBDATReader.Read())
-                                {
-                                    dwat_sif = DBDATReader["DWAT_SIF"]?.ToString() ?? "";
-                                    dwat_naz = DBDATReader["DWAT_NAZ"]?.ToString() ?? "";
-                                    // DWAT_AKT must not be null for the same reason.
-                                    dwat_akt = System.Convert.ToInt32(DBDATReader["DWAT_AKT"]);
-                                    // DWAT_WEBID must be non-null and non-negative, or the
-                                    // conversion throws outside any try block and the whole call
-                                    // fails.
-                                    dwat_webid = System.Convert.ToUInt32(DBDATReader["DWAT_WEBID"]);
-                                    dwat_webslug = DBDATReader["DWAT_WEBSLUG"]?.ToString() ?? "";
-
-                                    // A nonzero store id means the attribute already exists in the
-                                    // store. The name is pushed only when it differs, which saves
-                                    // an update call.
-                                    if (dwat_webid != 0)
-                                    {
-                                        try
-                                        {
-                                            var selected_ProductAttribute = wc_Api.Attribute.Get(dwat_webid).GetAwaiter().GetResult();
-                                            if (selected_ProductAttribute.name != dwat_naz)
-                                            {
-                                                selected_ProductAttribute.name = dwat_naz;
-
-                                                wc_Api.Attribute.Update(dwat_webid, selected_ProductAttribute).GetAwaiter().GetResult();
-                                            }
-
-                                            // When DWAT_AKT is 1, the attribute is removed from
-                                            // the store with force set to true. The local
-                                            // DWAT_WEBID keeps its old value.
-                                            if (dwat_akt == 1)
-                                            {
-                                                wc_Api.Attribute.Delete(dwat_webid, true).GetAwaiter().GetResult();
-                                            }
-
-                                            // result becomes 1 when at least one store operation
-                                            // finished without throwing.
-                                            result = 1;
-                                        }
-                                        catch { }
-
-                                    }
-
-                                    // This check runs after the block above, and that block never
-                                    // changes dwat_webid. So exactly one of the two branches runs
-                                    // for each row.
-                                    if (dwat_webid == 0)
-                                    {
-                                        try
-                                        {
-                                            var newWooProductAttribute = new ProductAttribute();
-                                            newWooProductAttribute.name = dwat_naz;
-                                            newWooProductAttribute.slug = dwat_webslug;
-
-                                            var createdWooAttribute = wc_Api.Attribute.Add(newWooProductAttribute).GetAwaiter().GetResult();
-                                            dwat_webid = System.Convert.ToUInt32(createdWooAttribute.id);
-                                            // Padding to 120 spaces and then taking 120 characters
-                                            // caps the slug at the column width without throwing
-                                            // on short input. A 5-character slug becomes 120
-                                            // characters and is trimmed back to 5. A 130-character
-                                            // slug keeps its first 120.
-                                            dwat_webslug = createdWooAttribute.slug.ToString() + new string(' ', 120);
-                                            // TrimEnd drops the padding, and any trailing spaces
-                                            // the store returned, before the value is saved.
-                                            dwat_webslug = dwat_webslug.Substring(0, 120).TrimEnd();
-
-                                            //torvevan connection update
-                                            if (dwat_webid != 0)
-                                            {
-                                                sql_command = "";
-                                                sql_command = sql_command + "UPDATE DWAT ";
-                                                // The id is a uint formatted into the SQL, so only
-                                                // digits reach the statement. The slug and code go
-                                                // in as parameters.
-                                                sql_command = sql_command + "SET DWAT_WEBID = " + dwat_webid.ToString() + ", ";
-                                                sql_command = sql_command + "DWAT_WEBSLUG = ? ";
-                                                sql_command = sql_command + "WHERE DWAT_SIF = ?";
-
-                                                DBDATExecCommand.CommandText = sql_command;
-                                                // The exec command is shared across every write in
-                                                // this method. The parameters are cleared each time
-                                                // because OLE DB binds them by position, not by
-                                                // name.
-                                                DBDATExecCommand.Parameters.Clear();
-                                                DBDATExecCommand.Parameters.AddWithValue("@DWAT_WEBSLUG", dwat_webslug);
-                                                DBDATExecCommand.Parameters.AddWithValue("@DWAT_SIF", dwat_sif);
-                                                DBDATExecCommand.ExecuteNonQuery();
-                                            }
-
-                                            result = 1;
-                                        }
-                                        catch { }
-                                    }
-                                }
-                            }
-                            DBDATReader.Close();
+                            lvar_status = reader[1].ToString() ?? "";
                         }
                     }
-
-                    //SINGLE ATTRIBUTE TERMS
-                    using (OleDbCommand DBDATCommand = new OleDbCommand())
-                    {
-                        sql_command = "";
-                        sql_command = sql_command + "SELECT * FROM DWAP ";
-                        // The LEFT JOIN brings the parent attribute's DWAT hierarchy columns into
-                        // each term row.
-                        sql_command = sql_command + "LEFT JOIN DWAT ON DWAP.DWAP_ATR = DWAT.DWAT_SIF WHERE ";
-                        sql_command = sql_command + "DWAP.DWAP_ATR = ? AND ";
-                        // The bounds are passed as strings, and the database compares them to
-                        // DWAP_TIMESTAMP. An empty bound is sent as an empty string, not as null.
-                        sql_command = sql_command + "DWAP.DWAP_TIMESTAMP >= ? AND ";
-                        sql_command = sql_command + "DWAP.DWAP_TIMESTAMP <= ? ";
-                        sql_command = sql_command + "ORDER BY DWAP.DWAP_ATR,DWAP.DWAP_TERM";
-
-                        DBDATCommand.Connection = DBDAT;
-                        DBDATCommand.CommandType = CommandType.Text;
-                        DBDATCommand.CommandText = sql_command;
-                        DBDATCommand.Parameters.AddWithValue("@DWAP_ATR", pvar_dwat_sif ?? "");
-                        DBDATCommand.Parameters.AddWithValue("@DWAP_TIMESTAMP_OD", pvar_dwap_timestamp_od ?? "");
-                        DBDATCommand.Parameters.AddWithValue("@DWAP_TIMESTAMP_DO", pvar_dwap_timestamp_do ?? "");
-
-                        using (var DBDATReader = DBDATCommand.ExecuteReader())
-                        {
-                            if (DBDATReader.HasRows)
-                            {
-                                while (DBDATReader.Read())
-                                {
-
-                                    //ATTRIBUTE
-                                    var DWAP_ATR = DBDATReader["DWAP_ATR"]?.ToString();
-                                    //TERM
-                                    dwap_term = DBDATReader["DWAP_TERM"]?.ToString() ?? "";
-                                    dwap_nterm = DBDATReader["DWAP_NTERM"]?.ToString() ?? "";
-                                    // Convert.ToUInt32 throws on DBNull or a negative value.
-                                    // DWAP_WEBID must hold 0 or a store id.
-                                    dwap_webid = System.Convert.ToUInt32(DBDATReader["DWAP_WEBID"]);
-                                    dwap_webslug = DBDATReader["DWAP_WEBSLUG"]?.ToString() ?? "";
-
-                                    //HIERARCHY PARENT
-                                    var dwap_rodatr1 = DBDATReader["DWAP_RODATR1"]?.ToString();
-                                    var dwap_rododatr1 = DBDATReader["DWAP_RODTERM1"]?.ToString();
-
-                                    var dwap_rodatr2 = DBDATReader["DWAP_RODATR2"]?.ToString();
-                                    var dwap_rododatr2 = DBDATReader["DWAP_RODTERM2"]?.ToString();
-
-                                    // Convert.ToInt32 throws on DBNull, so DWAT_RODIND1 and
-                                    // DWAT_RODIND2 must not be null for any term that is read.
-                                    var dwat_rodind1 = System.Convert.ToInt32(DBDATReader["DWAT_RODIND1"]);
-                                    var dwat_rodatr1 = DBDATReader["DWAT_RODATR1"]?.ToString();
-                                    var dwat_rodind2 = System.Convert.ToInt32(DBDATReader["DWAT_RODIND2"]);
-                                    var dwat_rodatr2 = DBDATReader["DWAT_RODATR2"]?.ToString();
-
-                                    // A term with a nonzero store id is only renamed. In push mode
-                                    // terms are never deleted.
-                                    if (dwap_webid != 0)
-                                    {
-                                        try
-                                        {
-                                            // The attribute's store id comes from dwat_webid,
-                                            // which the attribute query above left set. That query
-                                            // must therefore run first, so that a term belongs to
-                                            // the attribute just created or found.
-                                            var selected_ProductAttributeTerm = wc_Api.Attribute.Terms.Get(dwap_webid, dwat_webid).GetAwaiter().GetResult();
-                                            if (selected_ProductAttributeTerm.name != dwap_nterm)
-                                            {
-                                                selected_ProductAttributeTerm.name = dwap_nterm;
-
-                                                wc_Api.Attribute.Terms.Update(dwap_webid, selected_ProductAttributeTerm, dwat_webid).GetAwaiter().GetResult();
-                                            }
-
-                                            result = 1;
-                                        }
-                                        catch { }
-                                    }
-
-                                    if (dwap_webid == 0)
-                                    {
-                                        try
-                                        {
-                                            var newWooProductAttributeTerm = new ProductAttributeTerm();
-                                            newWooProductAttributeTerm.name = dwap_nterm;
-                                            newWooProductAttributeTerm.slug = dwap_webslug;
-
-                                            var createdWooTermAttribute = wc_Api.Attribute.Terms.Add(newWooProductAttributeTerm, dwat_webid).GetAwaiter().GetResult();
-                                            dwap_webid = System.Convert.ToUInt32(createdWooTermAttribute.id);
-                                            // The same pad, cut and trim rule as for attributes
-                                            // caps the term slug at 120 characters.
-                                            dwap_webslug = createdWooTermAttribute.slug.ToString() + new string(' ', 120);
-                                            dwap_webslug = dwap_webslug.Substring(0, 120).TrimEnd();
-
-                                            //torvevan connection update
-                                            if (dwap_webid != 0)
-                                            {
-                                                sql_command = "";
-                                                sql_command = sql_command + "UPDATE DWAP SET ";
-                                                sql_command = sql_command + "DWAP_WEBID = " + dwap_webid.ToString() + ", ";
-                                                sql_command = sql_command + "DWAP_WEBSLUG = ? WHERE ";
-                                                sql_command = sql_command + "DWAP_ATR = ? AND ";
-                                                sql_command = sql_command + "DWAP_TERM = ?";
-
-                                                DBDATExecCommand.CommandText = sql_command;
-                                                DBDATExecCommand.Parameters.Clear();
-                                                DBDATExecCommand.Parameters.AddWithValue("@DWAP_WEBSLUG", dwap_webslug);
-                                                // The attribute code comes from the caller's
-                                                // argument. The WHERE filter on the reader
-                                                // guarantees it equals this row's DWAP_ATR.
-                                                DBDATExecCommand.Parameters.AddWithValue("@DWAP_ATR", pvar_dwat_sif ?? "");
-                                                // DWAP_ATR and DWAP_TERM together pick out the one
-                                                // local row for this term.
-                                                DBDATExecCommand.Parameters.AddWithValue("@DWAP_TERM", dwap_term);
-                                                DBDATExecCommand.ExecuteNonQuery();
-                                            }
-
-                                            result = 1;
-                                        }
-                                        catch { }
-
-                                    }
-
-                                }
-                            }
-                            DBDATReader.Close();
-                        }
-                    }
-
+                    reader.Close();
                 }
 
-                if ((pvar_call == 2))
+                // WEBPNAR_IP is the tax share of the delivery row: with WEBPNAR_VBP 10.00 and
+                // WEBPNAR_VSP 12.50 it is 2.50. Only rows with WEBPNAR_VP "D" count, and the last
+                // such row wins over the shop values.
+                cmd.CommandText = "SELECT WEBPNAR_RBR,WEBPNAR_VP,WEBPNAR_VBP,(WEBPNAR_VSP - WEBPNAR_VBP) AS WEBPNAR_IP FROM WEBPNAR WHERE WEBPNAR_RBR = " + lvar_orderid.ToString();
+                using (OleDbDataReader reader = cmd.ExecuteReader())
                 {
-                    //GET ALL ATTRIBUTES
-                    var getproductscategoriestoconnection_filter = new Dictionary<string, string>();
-                    getproductscategoriestoconnection_filter.Add("per_page", 100.ToString());
-                    var getproductscategoriestoconnection_page = 1;
-                    getproductscategoriestoconnection_filter.Add("page", getproductscategoriestoconnection_page.ToString());
-
-                    var getproductscategoriestoconnection_finish = false;
-                    while (getproductscategoriestoconnection_finish == false)
+                    if (reader.HasRows)
                     {
-                        // The call blocks on the async store call so that it can return a plain
-                        // result over COM.
-                        List<ProductAttribute> selectedEntities = wc_Api.Attribute.GetAll(getproductscategoriestoconnection_filter).GetAwaiter().GetResult();
-                        // An empty page ends paging. When no attributes exist at all, nothing is
-                        // written but result is still set to 1.
-                        if (selectedEntities.Count > 0)
+                        while (reader.Read())
                         {
-                            foreach (ProductAttribute selectedEntity in selectedEntities)
+                            if (reader[1].ToString() == "D") //dostava
                             {
-                                // In pull mode the local code is the store id written as text, so
-                                // a pulled attribute gets DWAT_SIF equal to DWAT_WEBID.
-                                dwat_sif = System.Convert.ToString(selectedEntity.id);
-                                // The name is capped at 40 characters with the pad, cut and trim
-                                // pattern. A 45-character store name is saved as its first 40
-                                // characters.
-                                dwat_naz = selectedEntity.name + new string(' ', 40);
-                                dwat_naz = dwat_naz.Substring(0, 40).TrimEnd();
-                                // The attribute slug is capped at 120 characters, the same as when
-                                // it is written back after a create.
-                                dwat_webslug = selectedEntity.slug + new string(' ', 120);
-                                dwat_webslug = dwat_webslug.Substring(0, 120).TrimEnd();
-                                dwat_webid = System.Convert.ToUInt32(selectedEntity.id);
+                                lvar_shipping_total = Convert.ToDecimal(reader[2]);
+                                lvar_shipping_tax = Convert.ToDecimal(reader[3]);
+                            }
+                        }
+                    }
+                    reader.Close();
+                }
 
-                                using (OleDbCommand DBDATCommand = new OleDbCommand())
-                                {
-                                    DBDATCommand.Connection = DBDAT;
-                                    DBDATCommand.CommandType = CommandType.Text;
-                                    // Rows are matched by store id, not by local code, so a row
-                                    // created locally and already pushed is updated rather than
-                                    // inserted again.
-                                    DBDATCommand.CommandText = "SELECT * FROM DWAT WHERE DWAT_WEBID = " + dwat_webid.ToString();
-                                    using (var DBDATReader = DBDATCommand.ExecuteReader())
-                                    {
-                                        if (DBDATReader.HasRows)
-                                        {
-                                            sql_command = "";
-                                            sql_command = sql_command + "UPDATE DWAT SET ";
-                                            sql_command = sql_command + "DWAT_NAZ = ?, ";
-                                            sql_command = sql_command + "DWAT_WEBSLUG = ? WHERE ";
-                                            sql_command = sql_command + "DWAT_WEBID = " + dwat_webid.ToString();
+                order.status = lvar_status;
 
-                                            DBDATExecCommand.CommandText = sql_command;
-                                            DBDATExecCommand.Parameters.Clear();
-                                            DBDATExecCommand.Parameters.AddWithValue("@DWAT_NAZ", dwat_naz);
-                                            DBDATExecCommand.Parameters.AddWithValue("@DWAT_WEBSLUG", dwat_webslug);
-                                            DBDATExecCommand.ExecuteNonQuery();
-                                        }
-                                        else
-                                        {
-                                            sql_command = "";
-                                            sql_command = sql_command + "INSERT INTO DWAT ";
-                                            sql_command = sql_command + "(DWAT_SIF,";
-                                            sql_command = sql_command + "DWAT_NAZ,";
-                                            sql_command = sql_command + "DWAT_WEBSLUG,";
-                                            sql_command = sql_command + "DWAT_WEBID,";
-                                            sql_command = sql_command + "DWAT_RODIND1,";
-                                            sql_command = sql_command + "DWAT_RODATR1,";
-                                            sql_command = sql_command + "DWAT_RODIND2,";
-                                            sql_command = sql_command + "DWAT_RODATR2,";
-                                            sql_command = sql_command + "DWAT_AKT,";
-                                            sql_command = sql_command + "DWAT_USR,";
-                                            sql_command = sql_command + "DWAT_TIMESTAMP) ";
-                                            sql_command = sql_command + "VALUES ";
-                                            sql_command = sql_command + "(?,";
-                                            sql_command = sql_command + "?,";
-                                            sql_command = sql_command + "?,";
-                                            sql_command = sql_command + dwat_webid.ToString() + ",";
-                                            // A pulled attribute starts with empty hierarchy
-                                            // fields, an active flag of 0, and empty user and
-                                            // timestamp values.
-                                            sql_command = sql_command + 0.ToString() + ",";
-                                            sql_command = sql_command + "'',";
-                                            sql_command = sql_command + 0.ToString() + ",";
-                                            sql_command = sql_command + "'',";
-                                            sql_command = sql_command + 0.ToString() + ",";
-                                            sql_command = sql_command + "'',";
-                                            sql_command = sql_command + "'')";
+                // Every shipping line gets the same total and tax. An order with no shipping lines
+                // gets no delivery cost from the database.
+                if (order.shipping_lines.Count > 0)
+                {
+                    foreach (OrderShippingLine shipping in order.shipping_lines)
+                    {
+                        shipping.total = lvar_shipping_total;
+                        shipping.total_tax = lvar_shipping_tax;
+                    }
+                }
 
-                                            DBDATExecCommand.CommandText = sql_command;
-                                            DBDATExecCommand.Parameters.Clear();
-                                            DBDATExecCommand.Parameters.AddWithValue("@DWAT_SIF", dwat_sif ?? "");
-                                            DBDATExecCommand.Parameters.AddWithValue("@DWAT_NAZ", dwat_naz);
-                                            DBDATExecCommand.Parameters.AddWithValue("@DWAT_WEBSLUG", dwat_webslug);
-                                            DBDATExecCommand.ExecuteNonQuery();
-                                        }
-                                        DBDATReader.Close();
-                                    }
-                                }
+                // Sends an empty fee list with the update, so the order is written back without
+                // the fee lines it was read with.
+                List<OrderFeeLine> order_fees = new List<OrderFeeLine>();
+                order.fee_lines = order_fees;
 
-                                // ATTRIBUTE TERMS
-                                var getproductattributetermstoconnection_filter = new Dictionary<string, string>();
-                                // Each attribute's terms are read in pages of 100 until the store
-                                // returns an empty page.
-                                getproductattributetermstoconnection_filter.Add("per_page", 100.ToString());
-                                var getproductattributetermstoconnection_page = 1;
-                                getproductattributetermstoconnection_filter.Add("page", getproductattributetermstoconnection_page.ToString());
+                wc.Order.Update(Convert.ToUInt32(lvar_orderid), order).GetAwaiter().GetResult();
 
-                                var getproductattributetermstoconnection_finish = false;
-                                while (getproductattributetermstoconnection_finish == false)
-                                {
-                                    List<ProductAttributeTerm> ProductAttributeTerms = wc_Api.Attribute.Terms.GetAll(selectedEntity.id, getproductattributetermstoconnection_filter).GetAwaiter().GetResult();
-                                    if (ProductAttributeTerms.Count > 0)
-                                    {
-                                        foreach (ProductAttributeTerm productattributeterm in ProductAttributeTerms)
-                                        {
-                                            // The local term code is the store term id as text.
-                                            // The store id also goes into DWAP_WEBID, and that
-                                            // column is what later pulls match on.
-                                            dwap_term = System.Convert.ToString(productattributeterm.id);
-                                            // The term name is capped at 40 characters. The term
-                                            // slug below is saved uncut.
-                                            dwap_nterm = productattributeterm.name + new string(' ', 40);
-                                            dwap_nterm = dwap_nterm.Substring(0, 40).TrimEnd();
-                                            dwap_webslug = productattributeterm.slug ?? "";
-                                            dwap_webid = System.Convert.ToUInt32(productattributeterm.id);
+                lvar_retval = 1;
+            }
+            catch
+            {
+                lvar_retval = -1;
+            }
 
-                                            using (OleDbCommand DBDATCommand = new OleDbCommand())
-                                            {
-                                                DBDATCommand.Connection = DBDAT;
-                                                DBDATCommand.CommandType = CommandType.Text;
-                                                // Terms are matched on DWAP_WEBID alone, not on
-                                                // attribute and id together.
-                                                DBDATCommand.CommandText = "SELECT * FROM DWAP WHERE DWAP_WEBID = " + dwap_webid.ToString();
-                                                using (var DBDATReader = DBDATCommand.ExecuteReader())
-                                                {
-                                                    if (DBDATReader.HasRows)
-                                                    {
-                                                        sql_command = "";
-                                                        sql_command = sql_command + "UPDATE DWAP SET ";
-                                                        sql_command = sql_command + "DWAP_NTERM = ?, ";
-                                                        sql_command = sql_command + "DWAP_WEBSLUG = ? ";
-                                                        sql_command = sql_command + "WHERE DWAP_WEBID = " + dwap_webid.ToString();
+            // Reached on success and after a caught failure, so the connection is closed in both
+            // cases.
+            conn.Close();
 
-                                                        DBDATExecCommand.CommandText = sql_command;
-                                                        DBDATExecCommand.Parameters.Clear();
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_NTERM", dwap_nterm);
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_WEBSLUG", dwap_webslug);
-                                                        DBDATExecCommand.ExecuteNonQuery();
-                                                    }
-                                                    else
-                                                    {
-                                                        sql_command = "";
-                                                        sql_command = sql_command + "INSERT INTO DWAP ";
-                                                        sql_command = sql_command + "(DWAP_ATR,";
-                                                        sql_command = sql_command + "DWAP_TERM,";
-                                                        sql_command = sql_command + "DWAP_NTERM,";
-                                                        sql_command = sql_command + "DWAP_WEBSLUG,";
-                                                        sql_command = sql_command + "DWAP_WEBID,";
-                                                        sql_command = sql_command + "DWAP_RODATR1,";
-                                                        sql_command = sql_command + "DWAP_RODTERM1,";
-                                                        sql_command = sql_command + "DWAP_RODATR2,";
-                                                        sql_command = sql_command + "DWAP_RODTERM2,";
-                                                        sql_command = sql_command + "DWAP_TIMESTAMP) ";
-                                                        sql_command = sql_command + "VALUES ";
-                                                        sql_command = sql_command + "(?,";
-                                                        sql_command = sql_command + "?,";
-                                                        sql_command = sql_command + "?,";
-                                                        sql_command = sql_command + "?,";
-                                                        // New term rows get empty parent fields and an empty
-                                                        // timestamp. The literals are fixed, so only the
-                                                        // four leading values need parameters.
-                                                        sql_command = sql_command + dwap_webid.ToString() + ",";
-                                                        sql_command = sql_command + "'',";
-                                                        sql_command = sql_command + "'',";
-                                                        sql_command = sql_command + "'',";
-                                                        sql_command = sql_command + "'',";
-                                                        sql_command = sql_command + "'')";
+                        
+            return lvar_retval;
+        }
 
-                                                        DBDATExecCommand.CommandText = sql_command;
-                                                        DBDATExecCommand.Parameters.Clear();
-                                                        // dwat_sif still holds the code of the attribute
-                                                        // whose terms are being read, which ties the term to
-                                                        // its parent row.
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_ATR", dwat_sif ?? "");
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_TERM", dwap_term ?? "");
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_NTERM", dwap_nterm);
-                                                        DBDATExecCommand.Parameters.AddWithValue("@DWAP_WEBSLUG", dwap_webslug);
-                                                        DBDATExecCommand.ExecuteNonQuery();
-                                                    }
-                                                    DBDATReader.Close();
-                                                }
-                                            }
-                                        }
-                                        // Paging moves forward only after a full page has been
-                                        // written, so every non-empty page is processed once.
-                                        getproductattributetermstoconnection_page = getproductattributetermstoconnection_page + 1;
-                                        getproductattributetermstoconnection_filter["page"] = getproductattributetermstoconnection_page.ToString();
-                                    }
-                                    else
-                                    {
-                                        // An attribute with no terms ends here at once, with no
-                                        // local rows written for it.
-                                        getproductattributetermstoconnection_finish = true;
-                                    }
-                                }
+        /// <summary>
+        /// Fills DWAS with shop categories for "DWKA" or products for "DART". Any other key inserts
+        /// nothing. Rows are only added here, never deleted, so repeated runs add rows again.
+        /// Always returns 1 when it finishes.
+        /// </summary>
+        public int AnalizaSinkronizacijeCOM(string pvar_web_key)
+        {
+            RestAPI rest = new RestAPI(this.WooCommerce_RestApi_Url + "/wp-json/wc/v3/", this.WooCommerce_RestApi_PublicKey, this.WooCommerce_RestApi_SecretKey);
+            WCObject wc = new WCObject(rest);
+                       
+            string lvar_sql = "";
+            string lvar_web_key = "";
+            double lvar_web_id = 0;
+            string lvar_web_name = "";
+            string lvar_web_slug = "";
+            decimal lvar_web_cijena = 0;
+            int lvar_web_menu_order = 0;
+            int lvar_web_parent = 0;
+            int lvar_web_imagecount = 0;
+            int lvar_web_pdfcount = 0;
+
+            using OleDbConnection conn = new OleDbConnection();
+            if (DBDAT_PROVIDER == "MSSQL")
+            {
+                conn.ConnectionString = "Provider=SQLOLEDB;" + "Data Source=" + DBDAT_DATASOURCE + ";" + "Initial Catalog=" + DBDAT_INITCATALOG + ";" + "User ID=" + DBDAT_USERNAME + ";" + "Password=" + DBDAT_PASSWORD + ";" + "";
+            }
+            else
+            {
+                conn.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + DBDAT_DATASOURCE + ";" + "Jet OLEDB:Database Password=" + DBDAT_PASSWORD + ";" + "";
+            }
+            conn.Open();
+            OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = conn;
+            cmd.CommandType = CommandType.Text;
+
+            if (pvar_web_key == "DWKA")
+            {
+                Dictionary<string, string> Parameters_DWKA = new Dictionary<string, string>();
+            
+                // Pages are fetched from 1 upward, and the first empty page ends the loop. Nothing
+                // catches errors in this branch, so a failed request leaves the method with an
+                // exception.
+                Parameters_DWKA.Add("per_page", "10");
+                int br = 1;
+                Parameters_DWKA.Add("page", br.ToString());
+
+                bool ll_izlaz = false;
+                while (!ll_izlaz)
+                {
+                    List<ProductCategory> terms = wc.Category.GetAll(Parameters_DWKA).GetAwaiter().GetResult();
+                    if (terms.Count > 0)
+                    {
+                        foreach (ProductCategory category in terms)
+                        {
+                            //lista parametara
+                            lvar_web_key = "DWKA";
+                            lvar_web_id = Convert.ToDouble(category.id);
+                            lvar_web_name = category.name ?? "";
+                            lvar_web_slug = category.slug ?? "";
+                            lvar_web_cijena = 0;
+                            lvar_web_menu_order = Convert.ToInt32(category.menu_order);
+                            lvar_web_parent = Convert.ToInt32(category.parent);
+                            lvar_web_imagecount = 0;
+                            lvar_web_pdfcount = 0;
+                            // Names and slugs are cut to 255 characters before the insert.
+                            if (lvar_web_name.Length > 255)
+                            {
+                                lvar_web_name = lvar_web_name.Substring(0, 255);
+                            }
+                            if (lvar_web_slug.Length > 255)
+                            {
+                                lvar_web_slug = lvar_web_slug.Substring(0, 255);
                             }
 
-                            getproductscategoriestoconnection_page = getproductscategoriestoconnection_page + 1;
-                            getproductscategoriestoconnection_filter["page"] = getproductscategoriestoconnection_page.ToString();
+                            //sql string
+                            lvar_sql = "";
+                            lvar_sql = lvar_sql + "INSERT INTO DWAS ";
+                            lvar_sql = lvar_sql + "(";
+                            lvar_sql = lvar_sql + "DWAS_WEB_KEY,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_ID,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_NAME,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_SLUG,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_CIJENA,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_MENU_ORDER,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_PARENT,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_IMAGECOUNT,";
+                            lvar_sql = lvar_sql + "DWAS_WEB_PDFCOUNT";
+                            lvar_sql = lvar_sql + ") VALUES (";
+                            // Name and slug go in as positional "?" parameters. OLE DB ignores the
+                            // "@name" and "@slug" names, so the parameters must be added in the
+                            // same order as the placeholders: name, then slug.
+                            lvar_sql = lvar_sql + "'" + lvar_web_key + "',";
+                            lvar_sql = lvar_sql + lvar_web_id.ToString() + ",";
+                            lvar_sql = lvar_sql + "?,";
+                            lvar_sql = lvar_sql + "?,";
+                            // Categories have no price, so 0 is stored.
+                            lvar_sql = lvar_sql + lvar_web_cijena.ToString() + ",";
+                            lvar_sql = lvar_sql + lvar_web_menu_order.ToString() + ",";
+                            lvar_sql = lvar_sql + lvar_web_parent.ToString() + ",";
+                            lvar_sql = lvar_sql + lvar_web_imagecount.ToString() + ",";
+                            lvar_sql = lvar_sql + lvar_web_pdfcount.ToString();
+                            lvar_sql = lvar_sql + ")";
+                            cmd.CommandText = lvar_sql;
+                            // Parameters are cleared each time because the same command object is
+                            // reused for every row.
+                            cmd.Parameters.Clear();
+                            cmd.Parameters.AddWithValue("@name", lvar_web_name);
+                            cmd.Parameters.AddWithValue("@slug", lvar_web_slug);
+                            cmd.ExecuteNonQuery();
+
+                        }
+                        br = br + 1;
+                        Parameters_DWKA["page"] = br.ToString();
+                    }
+                    else
+                    {
+                        ll_izlaz = true;
+                    }
+                }
+
+            }
+
+            if (pvar_web_key == "DART")
+            {
+                Dictionary<string, string> Parameters_DART = new Dictionary<string, string>();
+
+                // Products are read 100 per page.
+                Parameters_DART.Add("per_page", "100");
+                int br = 1;
+                Parameters_DART.Add("page", br.ToString());
+
+                bool ll_izlaz = false;
+                while (!ll_izlaz)
+                {
+                    try
+                    {
+                        List<Product> products = wc.Product.GetAll(Parameters_DART).GetAwaiter().GetResult();
+                        if (products.Count > 0)
+                        {
+                            foreach (Product product in products)
+                            {
+                                //lista parametara
+                                lvar_web_key = "DART";
+                                lvar_web_id = Convert.ToDouble(product.id);
+                                // Padding with 250 spaces before Substring(0, 250) keeps Substring
+                                // from throwing on short or null names. The trailing spaces are
+                                // then trimmed, so "Stol" stays "Stol" and a 300-character name
+                                // becomes its first 250 characters.
+                                lvar_web_name = product.name + new string(' ', 250);
+                                lvar_web_name = lvar_web_name.Substring(0, 250).TrimEnd();
+                                // Apostrophes are removed from product names only. Slugs and
+                                // category names keep them.
+                                lvar_web_name = lvar_web_name.Replace("'", "");
+                                lvar_web_slug = product.slug + new string(' ', 250);
+                                lvar_web_slug = lvar_web_slug.Substring(0, 250).TrimEnd();
+                                lvar_web_cijena = Convert.ToDecimal(product.regular_price);
+                                lvar_web_menu_order = 0;
+                                lvar_web_parent = 0;
+                                // Stores the number of product images.
+                                lvar_web_imagecount = Convert.ToInt32(product.images.Count);
+                                //u foreach petlji na product.meta_data tražiti gdje je j.key="_woodmart_product_custom_tab_title" i j.value je "PREUZIMANJA"
+                                lvar_web_pdfcount = 0;
+                                // This is a yes/no flag rather than a count: it becomes 1 if any
+                                // meta entry has the custom tab title "PREUZIMANJA", otherwise it
+                                // stays 0.
+                                foreach (ProductMeta meta in product.meta_data.ToList())
+                                {
+                                    if (meta.key == "_woodmart_product_custom_tab_title" && (meta.value)?.ToString() == "PREUZIMANJA")
+                                    {
+                                        lvar_web_pdfcount = 1;
+                                    }
+                                }
+
+                                //sql string
+                                lvar_sql = "";
+                                lvar_sql = lvar_sql + "INSERT INTO DWAS ";
+                                lvar_sql = lvar_sql + "(";
+                                lvar_sql = lvar_sql + "DWAS_WEB_KEY,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_ID,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_NAME,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_SLUG,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_CIJENA,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_MENU_ORDER,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_PARENT,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_IMAGECOUNT,";
+                                lvar_sql = lvar_sql + "DWAS_WEB_PDFCOUNT";
+                                lvar_sql = lvar_sql + ") VALUES (";
+                                lvar_sql = lvar_sql + "'" + lvar_web_key + "',";
+                                lvar_sql = lvar_sql + lvar_web_id.ToString() + ",";
+                                lvar_sql = lvar_sql + "?,";
+                                lvar_sql = lvar_sql + "?,";
+                                // The price is stored in hundredths: 19.99 becomes 1999.
+                                // Math.Round on decimal uses banker's rounding by default, so
+                                // 12.345 becomes 1234 and 12.355 becomes 1236.
+                                lvar_sql = lvar_sql + Math.Round(lvar_web_cijena * 100,0).ToString() + ",";
+                                lvar_sql = lvar_sql + lvar_web_menu_order.ToString() + ",";
+                                lvar_sql = lvar_sql + lvar_web_parent.ToString() + ",";
+                                lvar_sql = lvar_sql + lvar_web_imagecount.ToString() + ",";
+                                lvar_sql = lvar_sql + lvar_web_pdfcount.ToString();
+                                lvar_sql = lvar_sql + ")";
+                                cmd.CommandText = lvar_sql;
+                                cmd.Parameters.Clear();
+                                cmd.Parameters.AddWithValue("@name", lvar_web_name);
+                                cmd.Parameters.AddWithValue("@slug", lvar_web_slug);
+                                cmd.ExecuteNonQuery();
+                            }
+                            br = br + 1;
+                            Parameters_DART["page"] = br.ToString();
                         }
                         else
                         {
-                            getproductscategoriestoconnection_finish = true;
+                            ll_izlaz = true;
                         }
-
                     }
-
-                    // In pull mode the call returns 1 once paging ends. Any exception thrown here
-                    // is not caught and goes back to the COM caller.
-                    result = 1;
+                    catch (Exception e)
+                    {
+                        lvar_web_key = "DART";
+                        lvar_web_name = e.Message + new string(' ', 250);
+                        lvar_web_name = lvar_web_name.Substring(0, 250).TrimEnd();
+                        lvar_web_name = lvar_web_name.Replace("'", "");
+                        //sql string
+                        lvar_sql = "";
+                        lvar_sql = lvar_sql + "INSERT INTO DWAS ";
+                        lvar_sql = lvar_sql + "(";
+                        lvar_sql = lvar_sql + "DWAS_WEB_KEY,";
+                        lvar_sql = lvar_sql + "DWAS_WEB_NAME";
+                        lvar_sql = lvar_sql + ") VALUES (";
+                        lvar_sql = lvar_sql + "'" + lvar_web_key + "',";
+                        lvar_sql = lvar_sql + "?";
+                        lvar_sql = lvar_sql + ")";
+                        cmd.CommandText = lvar_sql;
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.AddWithValue("@name", lvar_web_name);
+                        cmd.ExecuteNonQuery();
+                        // A failure ends the listing after its error row; otherwise a shop that
+                        // keeps failing would be asked for page after page without end.
+                        ll_izlaz = true;
+                    }
 
                 }
 
-                DBDAT.Close();
             }
 
-            return result;
+            int lvar_retval=1;
+
+            conn.Close();
+
+            return lvar_retval;
+
         }
+
+        /// <summary>
+        /// Returns the SHA-512 of the UTF-8 bytes of the input as 128 lowercase hex characters.
+        /// Null input throws from Encoding.GetBytes.
+        /// </summary>
+        public string Sha512HashCOM(string data)
+        {
+            string lvar_value = data;
+            string lvar_retval = "";
+
+            using (var sha512 = SHA512.Create())
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(lvar_value);
+                // BitConverter gives uppercase pairs joined by "-", such as "CF-83"; the dashes
+                // are removed and the next line lowercases the result.
+                lvar_retval = BitConverter.ToString(sha512.ComputeHash(bytes)).Replace("-", string.Empty);
+                lvar_retval = lvar_retval.ToLower();
+            }
+            return lvar_retval;
+        }
+
     }
+
+
 }
