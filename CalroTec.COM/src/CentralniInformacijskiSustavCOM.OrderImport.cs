@@ -76,7 +76,6 @@ namespace CalroTec.COM
             string parShipDrzava = "";
             string parShipZip = "";
             string parShipGrad = "";
-            decimal parShipTroskovi = 0;
             string parMetodaPlacanja = "";
             string parMetodaNaziv = "";
             string parNacinPreuzimanja = "";
@@ -338,7 +337,6 @@ namespace CalroTec.COM
                 parShipPostanskiBroj = order.shipping.country + new string(' ', 40);
                 parShipPostanskiBroj = parShipPostanskiBroj.Substring(0, 40).TrimEnd();
 
-                parShipTroskovi = Convert.ToDecimal(order.total);
 
                 parMetodaPlacanja = order.payment_method + new string(' ', 30);
                 parMetodaPlacanja = parMetodaPlacanja.Substring(0, 30).TrimEnd();
@@ -502,7 +500,7 @@ namespace CalroTec.COM
                     stmt += "WEBZNAR_RAC = " + AddParam(racunId) + ",";
                     stmt += "WEBZNAR_PIS = " + AddParam(prebaceniNarudzbaId) + ",";
                     // Status 0 is always written for a newly imported order.
-                    stmt += "WEBZNAR_STA = " + Convert.ToInt32(stanje).ToString() + ",";
+                    stmt += "WEBZNAR_STA = " + stanje.ToString() + ",";
                     stmt += "WEBZNAR_USR = " + AddParam(usr) + ",";
                     stmt += "WEBZNAR_TIMESTAMP = " + AddParam(timestamp) + ",";
                     stmt += "WEBZNAR_WEB_CUSTOMER_ID = " + parCustormerId.ToString() + ",";
@@ -627,7 +625,7 @@ namespace CalroTec.COM
                     stmt += "(";
                     // prijava is the id the shop returned for this order. It becomes the
                     // WEBZNAR_RBR key checked at the start of the method.
-                    stmt += Convert.ToInt32(prijava).ToString() + ",";
+                    stmt += prijava.ToString() + ",";
                     stmt += "'" + datumPrijave.ToString("MM.dd.yyyy") + "',";
                     stmt += "'" + vrijemePrijave + "',";
                     stmt += AddParam(korisnik) + ",";
@@ -654,7 +652,7 @@ namespace CalroTec.COM
                     stmt += AddParam(oznakaTipaNarudzbe) + ",";
                     stmt += AddParam(racunId) + ",";
                     stmt += AddParam(prebaceniNarudzbaId) + ",";
-                    stmt += Convert.ToInt32(stanje).ToString() + ",";
+                    stmt += stanje.ToString() + ",";
                     stmt += AddParam(usr) + ",";
                     stmt += AddParam(timestamp) + ",";
                     stmt += parCustormerId.ToString() + ",";
