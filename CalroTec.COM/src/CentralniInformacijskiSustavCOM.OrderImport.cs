@@ -30,7 +30,7 @@ namespace CalroTec.COM
             string vrijemePrijave = "";
             string korisnik = "";
             string parNaziv = "";
-            string parMjesto = "";
+            string parTvrtka = "";
             string parAdresa = "";
             string parDrzava = "";
             string parZipCode = "";
@@ -39,11 +39,11 @@ namespace CalroTec.COM
             string parTelefon = "";
             string primaocRobe = "";
             string primaocRobaNaziv = "";
-            string primaocRobaMjesto = "";
+            string primaocRobaTvrtka = "";
             string primaocRobaAddress = "";
             string primaocRobaDrzava = "";
             string primaocRobaZip = "";
-            string primaocunRobaGrad = "";
+            string primaocRobaGrad = "";
             decimal ukupnaVrijednostSaPdv = 0;
             string vrstaPlacanja = "";
             string vrstaPlacanjaOpis = "";
@@ -55,25 +55,25 @@ namespace CalroTec.COM
             int stanje = 0;
             string usr = "";
             string timestamp = "";
-            int parCustormerId = 0;
-            string parBillNazivPrezime = "";
+            int parCustomerId = 0;
+            string parBillIme = "";
             string parBillPrezime = "";
             string parBillTvrtka = "";
             string parBillAdresa1 = "";
             string parBillAdresa2 = "";
-            string parBillPostanskiBroj = "";
             string parBillDrzava = "";
+            string parBillZupanija = "";
             string parBillZip = "";
             string parBillGrad = "";
             string parBillMail = "";
             string parBillTelMob = "";
-            string parShipNazivPrezime = "";
+            string parShipIme = "";
             string parShipPrezime = "";
             string parShipTvrtka = "";
             string parShipAdresa1 = "";
             string parShipAdresa2 = "";
-            string parShipPostanskiBroj = "";
             string parShipDrzava = "";
+            string parShipZupanija = "";
             string parShipZip = "";
             string parShipGrad = "";
             string parMetodaPlacanja = "";
@@ -90,14 +90,14 @@ namespace CalroTec.COM
             string parCartHash = "";
 
             int Rbr = 0;
-            string RpaPoz = "";
+            string RpaVp = "";
 
             string RpaSif = "";
             string RpaNaziv = "";
             string RpaJmAms = "";
             string RpaKat = "";
             decimal RpaPakAms = 0;
-            string RpaDobSif = "";
+            string RpaPor = "";
             decimal RpaPorStp = 0;
 
             decimal RpaKol = 0;
@@ -194,8 +194,8 @@ namespace CalroTec.COM
                 // characters.
                 parNaziv = order.billing.first_name + " " + order.billing.last_name + new string(' ', 80);
                 parNaziv = parNaziv.Substring(0, 80).TrimEnd();
-                parMjesto = order.billing.company + new string(' ', 80);
-                parMjesto = parMjesto.Substring(0, 80).TrimEnd();
+                parTvrtka = order.billing.company + new string(' ', 80);
+                parTvrtka = parTvrtka.Substring(0, 80).TrimEnd();
 
                 parAdresa = order.billing.address_1 + " " + order.billing.address_2 + new string(' ', 40);
                 parAdresa = parAdresa.Substring(0, 40).TrimEnd();
@@ -231,8 +231,8 @@ namespace CalroTec.COM
                     primaocRobaNaziv = order.shipping.first_name + " " + order.shipping.last_name + new string(' ', 80);
                     primaocRobaNaziv = primaocRobaNaziv.Substring(0, 80).TrimEnd();
 
-                    primaocRobaMjesto = order.shipping.company + new string(' ', 80);
-                    primaocRobaMjesto = primaocRobaMjesto.Substring(0, 80).TrimEnd();
+                    primaocRobaTvrtka = order.shipping.company + new string(' ', 80);
+                    primaocRobaTvrtka = primaocRobaTvrtka.Substring(0, 80).TrimEnd();
 
                     primaocRobaAddress = order.shipping.address_1 + " " + order.shipping.address_2 + new string(' ', 40);
                     primaocRobaAddress = primaocRobaAddress.Substring(0, 40).TrimEnd();
@@ -243,8 +243,8 @@ namespace CalroTec.COM
                     primaocRobaZip = order.shipping.postcode + new string(' ', 5);
                     primaocRobaZip = primaocRobaZip.Substring(0, 5).TrimEnd();
 
-                    primaocunRobaGrad = order.shipping.city + new string(' ', 40);
-                    primaocunRobaGrad = primaocunRobaGrad.Substring(0, 40).TrimEnd();
+                    primaocRobaGrad = order.shipping.city + new string(' ', 40);
+                    primaocRobaGrad = primaocRobaGrad.Substring(0, 40).TrimEnd();
 
                 }
 
@@ -276,9 +276,9 @@ namespace CalroTec.COM
                 timestamp = "";
                 // A customer_id of 0 is treated as a guest order, and the customer is then matched
                 // by billing email instead.
-                parCustormerId = Convert.ToInt32(order.customer_id);
-                parBillNazivPrezime = order.billing.first_name + new string(' ', 20);
-                parBillNazivPrezime = parBillNazivPrezime.Substring(0, 20).TrimEnd();
+                parCustomerId = Convert.ToInt32(order.customer_id);
+                parBillIme = order.billing.first_name + new string(' ', 20);
+                parBillIme = parBillIme.Substring(0, 20).TrimEnd();
 
                 parBillPrezime = order.billing.last_name + new string(' ', 20);
                 parBillPrezime = parBillPrezime.Substring(0, 20).TrimEnd();
@@ -295,14 +295,14 @@ namespace CalroTec.COM
                 parBillGrad = order.billing.city + new string(' ', 40);
                 parBillGrad = parBillGrad.Substring(0, 40).TrimEnd();
 
-                parBillDrzava = order.billing.state + new string(' ', 40);
-                parBillDrzava = parBillDrzava.Substring(0, 40).TrimEnd();
+                parBillZupanija = order.billing.state + new string(' ', 40);
+                parBillZupanija = parBillZupanija.Substring(0, 40).TrimEnd();
 
                 parBillZip = order.billing.postcode + new string(' ', 20);
                 parBillZip = parBillZip.Substring(0, 20).TrimEnd();
 
-                parBillPostanskiBroj = order.billing.country + new string(' ', 40);
-                parBillPostanskiBroj = parBillPostanskiBroj.Substring(0, 40).TrimEnd();
+                parBillDrzava = order.billing.country + new string(' ', 40);
+                parBillDrzava = parBillDrzava.Substring(0, 40).TrimEnd();
 
                 parBillMail = order.billing.email + new string(' ', 40);
                 parBillMail = parBillMail.Substring(0, 40).TrimEnd();
@@ -310,8 +310,8 @@ namespace CalroTec.COM
                 parBillTelMob = order.billing.phone + new string(' ', 40);
                 parBillTelMob = parBillTelMob.Substring(0, 40).TrimEnd();
 
-                parShipNazivPrezime = order.shipping.first_name + new string(' ', 20);
-                parShipNazivPrezime = parShipNazivPrezime.Substring(0, 20).TrimEnd();
+                parShipIme = order.shipping.first_name + new string(' ', 20);
+                parShipIme = parShipIme.Substring(0, 20).TrimEnd();
 
                 parShipPrezime = order.shipping.last_name + new string(' ', 20);
                 parShipPrezime = parShipPrezime.Substring(0, 20).TrimEnd();
@@ -328,14 +328,14 @@ namespace CalroTec.COM
                 parShipGrad = order.shipping.city + new string(' ', 40);
                 parShipGrad = parShipGrad.Substring(0, 40).TrimEnd();
 
-                parShipDrzava = order.shipping.state + new string(' ', 40);
-                parShipDrzava = parShipDrzava.Substring(0, 40).TrimEnd();
+                parShipZupanija = order.shipping.state + new string(' ', 40);
+                parShipZupanija = parShipZupanija.Substring(0, 40).TrimEnd();
 
                 parShipZip = order.shipping.postcode + new string(' ', 20);
                 parShipZip = parShipZip.Substring(0, 20).TrimEnd();
 
-                parShipPostanskiBroj = order.shipping.country + new string(' ', 40);
-                parShipPostanskiBroj = parShipPostanskiBroj.Substring(0, 40).TrimEnd();
+                parShipDrzava = order.shipping.country + new string(' ', 40);
+                parShipDrzava = parShipDrzava.Substring(0, 40).TrimEnd();
 
 
                 parMetodaPlacanja = order.payment_method + new string(' ', 30);
@@ -382,9 +382,9 @@ namespace CalroTec.COM
                 {
                     // At this point no statement has cleared Parameters since the duplicate check.
                     // That check added none, so the collection is still empty here.
-                    if (parCustormerId > 0)
+                    if (parCustomerId > 0)
                     {
-                        DBComm.CommandText = "SELECT PART_SIF,PART_WEBID FROM PART WHERE PART_WEBID = " + parCustormerId.ToString();
+                        DBComm.CommandText = "SELECT PART_SIF,PART_WEBID FROM PART WHERE PART_WEBID = " + parCustomerId.ToString();
                         using (OleDbDataReader DBReadA = DBComm.ExecuteReader())
                         {
                             if (DBReadA.HasRows)
@@ -451,12 +451,12 @@ namespace CalroTec.COM
                 // placeholders in the header statement start binding at the first position.
                 DBComm.Parameters.Clear();
                 DBComm.CommandText = "SELECT WEBZNAR_RBR FROM WEBZNAR WHERE WEBZNAR_RBR = " + orderid.ToString();
-                OleDbDataReader DBRead3 = DBComm.ExecuteReader();
-                if (DBRead3.HasRows)
+                OleDbDataReader DBReadWebznar = DBComm.ExecuteReader();
+                if (DBReadWebznar.HasRows)
                 {
                     Exists = true;
                 }
-                DBRead3.Close();
+                DBReadWebznar.Close();
 
                 // WEBZNAR
                 if (Exists == true)
@@ -473,7 +473,7 @@ namespace CalroTec.COM
                     // values are bound as parameters. The stored text therefore never contains an
                     // apostrophe.
                     stmt += "WEBZNAR_NPAR = " + AddParam(parNaziv.Replace("'", "")) + ",";
-                    stmt += "WEBZNAR_OPAR = " + AddParam(parMjesto.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_OPAR = " + AddParam(parTvrtka.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_UPAR = " + AddParam(parAdresa.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_DPAR = " + AddParam(parDrzava) + ",";
                     stmt += "WEBZNAR_PPAR = " + AddParam(parZipCode) + ",";
@@ -482,11 +482,11 @@ namespace CalroTec.COM
                     stmt += "WEBZNAR_TPAR = " + AddParam(parTelefon) + ",";
                     stmt += "WEBZNAR_PRI = " + AddParam(primaocRobe) + ",";
                     stmt += "WEBZNAR_NPRI = " + AddParam(primaocRobaNaziv.Replace("'", "")) + ",";
-                    stmt += "WEBZNAR_OPRI = " + AddParam(primaocRobaMjesto.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_OPRI = " + AddParam(primaocRobaTvrtka.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_UPRI = " + AddParam(primaocRobaAddress.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_DPRI = " + AddParam(primaocRobaDrzava) + ",";
                     stmt += "WEBZNAR_PPRI = " + AddParam(primaocRobaZip) + ",";
-                    stmt += "WEBZNAR_MPRI = " + AddParam(primaocunRobaGrad.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_MPRI = " + AddParam(primaocRobaGrad.Replace("'", "")) + ",";
                     // The decimal is formatted with the current culture, and any comma is replaced
                     // by a dot so SQL reads it as a number. For example, "1234,50" becomes
                     // 1234.50. A culture that also uses thousands separators would not be fixed by
@@ -503,27 +503,27 @@ namespace CalroTec.COM
                     stmt += "WEBZNAR_STA = " + stanje.ToString() + ",";
                     stmt += "WEBZNAR_USR = " + AddParam(usr) + ",";
                     stmt += "WEBZNAR_TIMESTAMP = " + AddParam(timestamp) + ",";
-                    stmt += "WEBZNAR_WEB_CUSTOMER_ID = " + parCustormerId.ToString() + ",";
-                    stmt += "WEBZNAR_WEB_BILLING_FIRST_NAME = " + AddParam(parBillNazivPrezime.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_WEB_CUSTOMER_ID = " + parCustomerId.ToString() + ",";
+                    stmt += "WEBZNAR_WEB_BILLING_FIRST_NAME = " + AddParam(parBillIme.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_LAST_NAME = " + AddParam(parBillPrezime.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_COMPANY = " + AddParam(parBillTvrtka.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_ADDRESS_1 = " + AddParam(parBillAdresa1.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_ADDRESS_2 = " + AddParam(parBillAdresa2.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_CITY = " + AddParam(parBillGrad.Replace("'", "")) + ",";
-                    stmt += "WEBZNAR_WEB_BILLING_STATE = " + AddParam(parBillDrzava.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_WEB_BILLING_STATE = " + AddParam(parBillZupanija.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_POSTCODE = " + AddParam(parBillZip) + ",";
-                    stmt += "WEBZNAR_WEB_BILLING_COUNTRY = " + AddParam(parBillPostanskiBroj) + ",";
+                    stmt += "WEBZNAR_WEB_BILLING_COUNTRY = " + AddParam(parBillDrzava) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_EMAIL = " + AddParam(parBillMail) + ",";
                     stmt += "WEBZNAR_WEB_BILLING_PHONE = " + AddParam(parBillTelMob) + ",";
-                    stmt += "WEBZNAR_WEB_SHIPPING_FIRST_NAME = " + AddParam(parShipNazivPrezime.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_WEB_SHIPPING_FIRST_NAME = " + AddParam(parShipIme.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_LAST_NAME = " + AddParam(parShipPrezime.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_COMPANY = " + AddParam(parShipTvrtka.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_ADDRESS_1 = " + AddParam(parShipAdresa1.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_ADDRESS_2 = " + AddParam(parShipAdresa2.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_CITY = " + AddParam(parShipGrad.Replace("'", "")) + ",";
-                    stmt += "WEBZNAR_WEB_SHIPPING_STATE = " + AddParam(parShipDrzava.Replace("'", "")) + ",";
+                    stmt += "WEBZNAR_WEB_SHIPPING_STATE = " + AddParam(parShipZupanija.Replace("'", "")) + ",";
                     stmt += "WEBZNAR_WEB_SHIPPING_POSTCODE = " + AddParam(parShipZip) + ",";
-                    stmt += "WEBZNAR_WEB_SHIPPING_COUNTRY = " + AddParam(parShipPostanskiBroj) + ",";
+                    stmt += "WEBZNAR_WEB_SHIPPING_COUNTRY = " + AddParam(parShipDrzava) + ",";
                     stmt += "WEBZNAR_WEB_TOTAL = " + ukupnaVrijednostSaPdv.ToString().Replace(",", ".") + ",";
                     stmt += "WEBZNAR_WEB_PAYMENT_METHOD = " + AddParam(parMetodaPlacanja) + ",";
                     stmt += "WEBZNAR_WEB_PAYMENT_METHOD_TITLE = " + AddParam(parMetodaNaziv) + ",";
@@ -630,7 +630,7 @@ namespace CalroTec.COM
                     stmt += "'" + vrijemePrijave + "',";
                     stmt += AddParam(korisnik) + ",";
                     stmt += AddParam(parNaziv.Replace("'", "")) + ",";
-                    stmt += AddParam(parMjesto.Replace("'", "")) + ",";
+                    stmt += AddParam(parTvrtka.Replace("'", "")) + ",";
                     stmt += AddParam(parAdresa.Replace("'", "")) + ",";
                     stmt += AddParam(parDrzava) + ",";
                     stmt += AddParam(parZipCode) + ",";
@@ -639,11 +639,11 @@ namespace CalroTec.COM
                     stmt += AddParam(parTelefon) + ",";
                     stmt += AddParam(primaocRobe) + ",";
                     stmt += AddParam(primaocRobaNaziv.Replace("'", "")) + ",";
-                    stmt += AddParam(primaocRobaMjesto.Replace("'", "")) + ",";
+                    stmt += AddParam(primaocRobaTvrtka.Replace("'", "")) + ",";
                     stmt += AddParam(primaocRobaAddress.Replace("'", "")) + ",";
                     stmt += AddParam(primaocRobaDrzava) + ",";
                     stmt += AddParam(primaocRobaZip) + ",";
-                    stmt += AddParam(primaocunRobaGrad.Replace("'", "")) + ",";
+                    stmt += AddParam(primaocRobaGrad.Replace("'", "")) + ",";
                     stmt += "" + ukupnaVrijednostSaPdv.ToString().Replace(",", ".") + ",";
                     stmt += AddParam(vrstaPlacanja) + ",";
                     stmt += AddParam(vrstaPlacanjaOpis) + ",";
@@ -655,27 +655,27 @@ namespace CalroTec.COM
                     stmt += stanje.ToString() + ",";
                     stmt += AddParam(usr) + ",";
                     stmt += AddParam(timestamp) + ",";
-                    stmt += parCustormerId.ToString() + ",";
-                    stmt += AddParam(parBillNazivPrezime.Replace("'", "")) + ",";
+                    stmt += parCustomerId.ToString() + ",";
+                    stmt += AddParam(parBillIme.Replace("'", "")) + ",";
                     stmt += AddParam(parBillPrezime.Replace("'", "")) + ",";
                     stmt += AddParam(parBillTvrtka.Replace("'", "")) + ",";
                     stmt += AddParam(parBillAdresa1.Replace("'", "")) + ",";
                     stmt += AddParam(parBillAdresa2.Replace("'", "")) + ",";
                     stmt += AddParam(parBillGrad.Replace("'", "")) + ",";
-                    stmt += AddParam(parBillDrzava.Replace("'", "")) + ",";
+                    stmt += AddParam(parBillZupanija.Replace("'", "")) + ",";
                     stmt += AddParam(parBillZip) + ",";
-                    stmt += AddParam(parBillPostanskiBroj) + ",";
+                    stmt += AddParam(parBillDrzava) + ",";
                     stmt += AddParam(parBillMail) + ",";
                     stmt += AddParam(parBillTelMob) + ",";
-                    stmt += AddParam(parShipNazivPrezime.Replace("'", "")) + ",";
+                    stmt += AddParam(parShipIme.Replace("'", "")) + ",";
                     stmt += AddParam(parShipPrezime.Replace("'", "")) + ",";
                     stmt += AddParam(parShipTvrtka.Replace("'", "")) + ",";
                     stmt += AddParam(parShipAdresa1.Replace("'", "")) + ",";
                     stmt += AddParam(parShipAdresa2.Replace("'", "")) + ",";
                     stmt += AddParam(parShipGrad.Replace("'", "")) + ",";
-                    stmt += AddParam(parShipDrzava.Replace("'", "")) + ",";
+                    stmt += AddParam(parShipZupanija.Replace("'", "")) + ",";
                     stmt += AddParam(parShipZip) + ",";
-                    stmt += AddParam(parShipPostanskiBroj) + ",";
+                    stmt += AddParam(parShipDrzava) + ",";
                     // The same order total goes into both WEBZNAR_VSP and WEBZNAR_WEB_TOTAL.
                     stmt += "" + ukupnaVrijednostSaPdv.ToString().Replace(",", ".") + ",";
                     stmt += AddParam(parMetodaPlacanja) + ",";
@@ -701,12 +701,12 @@ namespace CalroTec.COM
                 // Clearing here discards the header's parameters before the line check.
                 DBComm.Parameters.Clear();
                 DBComm.CommandText = "SELECT WEBPNAR_RBR FROM WEBPNAR WHERE WEBPNAR_RBR = " + orderid.ToString();
-                OleDbDataReader DBRead5 = DBComm.ExecuteReader();
-                if (DBRead5.HasRows)
+                OleDbDataReader DBReadWebpnar = DBComm.ExecuteReader();
+                if (DBReadWebpnar.HasRows)
                 {
                     Exists = true;
                 }
-                DBRead5.Close();
+                DBReadWebpnar.Close();
 
                 // Existing lines for this order are deleted first, so a re-import replaces the
                 // lines instead of adding duplicates. SQL Server accepts "DELETE table", while Jet
@@ -734,14 +734,14 @@ namespace CalroTec.COM
                 // unique within the order.
                 if (order.line_items.Count > 0)
                 {
-                    foreach (WooCommerceNET.WooCommerce.v2.OrderLineItem odi in order.line_items)
+                    foreach (WooCommerceNET.WooCommerce.v2.OrderLineItem lineItem in order.line_items)
                     {
                         Rbr = Rbr + 1;
-                        RpaPoz = "";
-                        RpaSif = odi.sku + new string(' ', 25);
+                        RpaVp = "";
+                        RpaSif = lineItem.sku + new string(' ', 25);
                         RpaSif = RpaSif.Substring(0, 25).TrimEnd();
 
-                        RpaNaziv = odi.name + new string(' ', 80);
+                        RpaNaziv = lineItem.name + new string(' ', 80);
                         RpaNaziv = RpaNaziv.Substring(0, 80).TrimEnd();
 
                         RpaJmAms = "";
@@ -749,13 +749,13 @@ namespace CalroTec.COM
                         RpaKat = "";
                         RpaPakAms = 0;
 
-                        RpaDobSif = "";
+                        RpaPor = "";
                         RpaPorStp = 0;
 
                         RpaKolAms = 0;
                         // Quantity comes from the shop. Every per-unit value below is divided by
                         // it only when it is above zero.
-                        RpaKol = Convert.ToDecimal(odi.quantity);
+                        RpaKol = Convert.ToDecimal(lineItem.quantity);
                         RpaNc = 0;
                         RpaNv = 0;
                         RpaPcsp = 0;
@@ -764,15 +764,15 @@ namespace CalroTec.COM
                         RpaImpr = 0;
                         // These shop-supplied net values are provisional. RpaVbp and RpaCbp are
                         // recomputed from the local tax rate further down.
-                        RpaCbp = Convert.ToDecimal(odi.price);
-                        RpaVbp = Convert.ToDecimal(odi.total);
+                        RpaCbp = Convert.ToDecimal(lineItem.price);
+                        RpaVbp = Convert.ToDecimal(lineItem.total);
                         RpaCpn = 0;
                         RpaVpn = 0;
                         RpaIp = 0;
                         RpaCsp = 0;
                         // The gross line value is the shop's net line total plus its tax. For
                         // example, 100.00 + 25.00 = 125.00.
-                        RpaVsp = Convert.ToDecimal(odi.total) + Convert.ToDecimal(odi.total_tax);
+                        RpaVsp = Convert.ToDecimal(lineItem.total) + Convert.ToDecimal(lineItem.total_tax);
                         RpaPfc = 0;
 
                         RpaMpvsp = 0;
@@ -795,17 +795,17 @@ namespace CalroTec.COM
                         // 25.00. It is recomputed once the local net value replaces RpaVbp.
                         RpaIp = RpaVsp - RpaVbp;
 
-                        RpaWebId = Convert.ToInt32(odi.id);
-                        RpaWebProductId = Convert.ToInt32(odi.product_id);
-                        RpaWebTaxClass = odi.tax_class + new string(' ', 20);
+                        RpaWebId = Convert.ToInt32(lineItem.id);
+                        RpaWebProductId = Convert.ToInt32(lineItem.product_id);
+                        RpaWebTaxClass = lineItem.tax_class + new string(' ', 20);
                         RpaWebTaxClass = RpaWebTaxClass.Substring(0, 20).TrimEnd();
                         RpaWebTaxesId = 0;
                         // With several tax entries, only the id of the last one is kept.
-                        if (odi.taxes.Count > 0)
+                        if (lineItem.taxes.Count > 0)
                         {
-                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem odit in odi.taxes)
+                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem taxItem in lineItem.taxes)
                             {
-                                RpaWebTaxesId = Convert.ToInt32(odit.id);
+                                RpaWebTaxesId = Convert.ToInt32(taxItem.id);
                             }
                         }
 
@@ -823,13 +823,13 @@ namespace CalroTec.COM
                                 {
                                     while (DBReadA.Read())
                                     {
-                                        RpaPoz = DBReadA["DART_TIP"].ToString() ?? "";
+                                        RpaVp = DBReadA["DART_TIP"].ToString() ?? "";
                                         RpaJmAms = DBReadA["DART_JM"].ToString() ?? "";
                                         RpaKat = DBReadA["DART_KAT"].ToString() ?? "";
                                         // A DBNull pack size counts as no pack size, 0, so the tax
                                         // code after it is still read.
                                         RpaPakAms = DBReadA["DART_PAK"] is DBNull ? 0 : Convert.ToDecimal(DBReadA["DART_PAK"]);
-                                        RpaDobSif = DBReadA["DART_POR"].ToString() ?? "";
+                                        RpaPor = DBReadA["DART_POR"].ToString() ?? "";
                                     }
                                 }
                                 DBReadA.Close();
@@ -845,7 +845,7 @@ namespace CalroTec.COM
                         try
                         {
                             DBComm.Parameters.Clear();
-                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaDobSif);
+                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaPor);
                             using (OleDbDataReader DBReadA = DBComm.ExecuteReader())
                             {
                                 if (DBReadA.HasRows)
@@ -874,7 +874,7 @@ namespace CalroTec.COM
                                 {
                                     while (DBReadA.Read())
                                     {
-                                        RpaDobSif = DBReadA["DCIJ_POR"].ToString() ?? "";
+                                        RpaPor = DBReadA["DCIJ_POR"].ToString() ?? "";
                                         RpaPorStp = Convert.ToDecimal(DBReadA["DCIJ_STP"]);
                                         // When the unit's list price differs from the price
                                         // actually paid, the list value, discount amount and
@@ -979,16 +979,15 @@ namespace CalroTec.COM
                         stmt += "'" + datumPrijave.ToString("MM.dd.yyyy") + "',";
                         stmt += "'" + vrijemePrijave + "',";
                         stmt += AddParam(korisnik) + ",";
-                        // Rbr goes into WEBPNAR_POZ, the line position. RpaPoz, the DART type,
-                        // goes into WEBPNAR_VP.
+                        // Rbr, the line position, goes into WEBPNAR_POZ.
                         stmt += "" + Rbr.ToString() + ",";
-                        stmt += AddParam(RpaPoz) + ",";
+                        stmt += AddParam(RpaVp) + ",";
                         stmt += AddParam(RpaSif) + ",";
                         stmt += AddParam(RpaNaziv) + ",";
                         stmt += AddParam(RpaJmAms) + ",";
                         stmt += AddParam(RpaKat) + ",";
                         stmt += "" + RpaPakAms.ToString().Replace(",", ".") + ",";
-                        stmt += AddParam(RpaDobSif) + ",";
+                        stmt += AddParam(RpaPor) + ",";
                         stmt += "" + RpaPorStp.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKolAms.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKol.ToString().Replace(",", ".") + ",";
@@ -1024,7 +1023,7 @@ namespace CalroTec.COM
 
 
                 // Dostava
-                RpaPoz = "";
+                RpaVp = "";
                 // Every line field is reset before the shipping lines, so no value carries over
                 // from the last item line.
                 RpaSif = "";
@@ -1036,7 +1035,7 @@ namespace CalroTec.COM
                 RpaKat = "";
                 RpaPakAms = 0;
 
-                RpaDobSif = "";
+                RpaPor = "";
                 RpaPorStp = 0;
 
                 RpaKol = 0;
@@ -1067,14 +1066,14 @@ namespace CalroTec.COM
 
                 if (order.shipping_lines.Count > 0)
                 {
-                    foreach (WooCommerceNET.WooCommerce.v2.OrderShippingLine oseo in order.shipping_lines)
+                    foreach (WooCommerceNET.WooCommerce.v2.OrderShippingLine shippingLine in order.shipping_lines)
                     {
                         Rbr = Rbr + 1;
                         // "D" marks a shipping line. The same letter selects the shipping article
                         // in DART below.
-                        RpaPoz = "D";
+                        RpaVp = "D";
                         RpaSif = "";
-                        RpaNaziv = oseo.method_title + new string(' ', 80);
+                        RpaNaziv = shippingLine.method_title + new string(' ', 80);
                         RpaNaziv = RpaNaziv.Substring(0, 80).TrimEnd();
 
                         RpaJmAms = "";
@@ -1082,7 +1081,7 @@ namespace CalroTec.COM
                         RpaKat = "";
                         RpaPakAms = 0;
 
-                        RpaDobSif = "";
+                        RpaPor = "";
                         RpaPorStp = 0;
 
                         // Each shipping line counts as one unit, priced at the shop's net total
@@ -1091,32 +1090,32 @@ namespace CalroTec.COM
                         RpaKolAms = 0;
                         RpaNc = 0;
                         RpaNv = 0;
-                        RpaPcsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
-                        RpaPvsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
+                        RpaPcsp = Convert.ToDecimal(shippingLine.total) + Convert.ToDecimal(shippingLine.total_tax);
+                        RpaPvsp = Convert.ToDecimal(shippingLine.total) + Convert.ToDecimal(shippingLine.total_tax);
                         RpaSmpr = 0;
                         RpaImpr = 0;
-                        RpaCbp = Convert.ToDecimal(oseo.total);
-                        RpaVbp = Convert.ToDecimal(oseo.total);
+                        RpaCbp = Convert.ToDecimal(shippingLine.total);
+                        RpaVbp = Convert.ToDecimal(shippingLine.total);
                         RpaCpn = 0;
                         RpaVpn = 0;
-                        RpaIp = Convert.ToDecimal(oseo.total_tax);
-                        RpaCsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
-                        RpaVsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
+                        RpaIp = Convert.ToDecimal(shippingLine.total_tax);
+                        RpaCsp = Convert.ToDecimal(shippingLine.total) + Convert.ToDecimal(shippingLine.total_tax);
+                        RpaVsp = Convert.ToDecimal(shippingLine.total) + Convert.ToDecimal(shippingLine.total_tax);
                         RpaPfc = 0;
 
                         RpaMpvsp = 0;
                         RpaMpip = 0;
                         RpaMpvbp = 0;
 
-                        RpaWebId = Convert.ToInt32(oseo.id);
+                        RpaWebId = Convert.ToInt32(shippingLine.id);
                         RpaWebProductId = 0;
                         RpaWebTaxClass = "";
                         RpaWebTaxesId = 0;
-                        if (oseo.taxes.Count > 0)
+                        if (shippingLine.taxes.Count > 0)
                         {
-                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem odit in oseo.taxes)
+                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem taxItem in shippingLine.taxes)
                             {
-                                RpaWebTaxesId = Convert.ToInt32(odit.id);
+                                RpaWebTaxesId = Convert.ToInt32(taxItem.id);
                             }
                         }
 
@@ -1139,7 +1138,7 @@ namespace CalroTec.COM
                                         RpaNaziv = DBReadA[1].ToString() ?? "";
                                         RpaJmAms = DBReadA[2].ToString() ?? "";
                                         RpaKat = DBReadA[3].ToString() ?? "";
-                                        RpaDobSif = DBReadA[4].ToString() ?? "";
+                                        RpaPor = DBReadA[4].ToString() ?? "";
                                         break;
                                     }
                                 }
@@ -1156,7 +1155,7 @@ namespace CalroTec.COM
                         try
                         {
                             DBComm.Parameters.Clear();
-                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaDobSif);
+                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaPor);
                             using (OleDbDataReader DBReadA = DBComm.ExecuteReader())
                             {
                                 if (DBReadA.HasRows)
@@ -1183,7 +1182,7 @@ namespace CalroTec.COM
                                 {
                                     while (DBReadA.Read())
                                     {
-                                        RpaDobSif = DBReadA[2].ToString() ?? "";
+                                        RpaPor = DBReadA[2].ToString() ?? "";
                                         RpaPorStp = Convert.ToDecimal(DBReadA[3]);
                                     }
                                 }
@@ -1267,13 +1266,13 @@ namespace CalroTec.COM
                         stmt += "'" + vrijemePrijave + "',";
                         stmt += AddParam(korisnik) + ",";
                         stmt += "" + Rbr.ToString() + ",";
-                        stmt += AddParam(RpaPoz) + ",";
+                        stmt += AddParam(RpaVp) + ",";
                         stmt += AddParam(RpaSif) + ",";
                         stmt += AddParam(RpaNaziv) + ",";
                         stmt += AddParam(RpaJmAms) + ",";
                         stmt += AddParam(RpaKat) + ",";
                         stmt += "" + RpaPakAms.ToString().Replace(",", ".") + ",";
-                        stmt += AddParam(RpaDobSif) + ",";
+                        stmt += AddParam(RpaPor) + ",";
                         stmt += "" + RpaPorStp.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKolAms.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKol.ToString().Replace(",", ".") + ",";
@@ -1307,7 +1306,7 @@ namespace CalroTec.COM
 
 
                 // Popusti 
-                RpaPoz = "";
+                RpaVp = "";
                 // Every line field is reset again before the fee lines.
                 RpaSif = "";
 
@@ -1317,7 +1316,7 @@ namespace CalroTec.COM
                 RpaKat = "";
                 RpaPakAms = 0;
 
-                RpaDobSif = "";
+                RpaPor = "";
                 RpaPorStp = 0;
 
                 RpaKol = 0;
@@ -1350,12 +1349,12 @@ namespace CalroTec.COM
                 // taken as the shop sent them, so a negative fee keeps its negative value.
                 if (order.fee_lines.Count > 0)
                 {
-                    foreach (WooCommerceNET.WooCommerce.v2.OrderFeeLine oseo in order.fee_lines)
+                    foreach (WooCommerceNET.WooCommerce.v2.OrderFeeLine feeLine in order.fee_lines)
                     {
                         Rbr = Rbr + 1;
-                        RpaPoz = "C";
+                        RpaVp = "C";
                         RpaSif = "";
-                        RpaNaziv = oseo.name + new string(' ', 80);
+                        RpaNaziv = feeLine.name + new string(' ', 80);
                         RpaNaziv = RpaNaziv.Substring(0, 80).TrimEnd();
 
                         RpaJmAms = "";
@@ -1363,39 +1362,39 @@ namespace CalroTec.COM
                         RpaKat = "";
                         RpaPakAms = 0;
 
-                        RpaDobSif = "";
+                        RpaPor = "";
                         RpaPorStp = 0;
 
                         RpaKol = 1;
                         RpaKolAms = 0;
                         RpaNc = 0;
                         RpaNv = 0;
-                        RpaPcsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
-                        RpaPvsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
+                        RpaPcsp = Convert.ToDecimal(feeLine.total) + Convert.ToDecimal(feeLine.total_tax);
+                        RpaPvsp = Convert.ToDecimal(feeLine.total) + Convert.ToDecimal(feeLine.total_tax);
                         RpaSmpr = 0;
                         RpaImpr = 0;
-                        RpaCbp = Convert.ToDecimal(oseo.total);
-                        RpaVbp = Convert.ToDecimal(oseo.total);
+                        RpaCbp = Convert.ToDecimal(feeLine.total);
+                        RpaVbp = Convert.ToDecimal(feeLine.total);
                         RpaCpn = 0;
                         RpaVpn = 0;
-                        RpaIp = Convert.ToDecimal(oseo.total_tax);
-                        RpaCsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
-                        RpaVsp = Convert.ToDecimal(oseo.total) + Convert.ToDecimal(oseo.total_tax);
+                        RpaIp = Convert.ToDecimal(feeLine.total_tax);
+                        RpaCsp = Convert.ToDecimal(feeLine.total) + Convert.ToDecimal(feeLine.total_tax);
+                        RpaVsp = Convert.ToDecimal(feeLine.total) + Convert.ToDecimal(feeLine.total_tax);
                         RpaPfc = 0;
 
                         RpaMpvsp = 0;
                         RpaMpip = 0;
                         RpaMpvbp = 0;
 
-                        RpaWebId = Convert.ToInt32(oseo.id);
+                        RpaWebId = Convert.ToInt32(feeLine.id);
                         RpaWebProductId = 0;
                         RpaWebTaxClass = "";
                         RpaWebTaxesId = 0;
-                        if (oseo.taxes.Count > 0)
+                        if (feeLine.taxes.Count > 0)
                         {
-                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem odit in oseo.taxes)
+                            foreach (WooCommerceNET.WooCommerce.v2.TaxItem taxItem in feeLine.taxes)
                             {
-                                RpaWebTaxesId = Convert.ToInt32(odit.id);
+                                RpaWebTaxesId = Convert.ToInt32(taxItem.id);
                             }
                         }
 
@@ -1416,7 +1415,7 @@ namespace CalroTec.COM
                                         RpaNaziv = DBReadA[1].ToString() ?? "";
                                         RpaJmAms = DBReadA[2].ToString() ?? "";
                                         RpaKat = DBReadA[3].ToString() ?? "";
-                                        RpaDobSif = DBReadA[4].ToString() ?? "";
+                                        RpaPor = DBReadA[4].ToString() ?? "";
                                         break;
                                     }
                                 }
@@ -1431,7 +1430,7 @@ namespace CalroTec.COM
                         try
                         {
                             DBComm.Parameters.Clear();
-                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaDobSif);
+                            DBComm.CommandText = "SELECT DPOR_SIF,DPOR_SP1 FROM DPOR WHERE DPOR_SIF = " + AddParam(RpaPor);
                             using (OleDbDataReader DBReadA = DBComm.ExecuteReader())
                             {
                                 if (DBReadA.HasRows)
@@ -1458,7 +1457,7 @@ namespace CalroTec.COM
                                 {
                                     while (DBReadA.Read())
                                     {
-                                        RpaDobSif = DBReadA[2].ToString() ?? "";
+                                        RpaPor = DBReadA[2].ToString() ?? "";
                                         RpaPorStp = Convert.ToDecimal(DBReadA[3]);
                                     }
                                 }
@@ -1542,13 +1541,13 @@ namespace CalroTec.COM
                         stmt += "'" + vrijemePrijave + "',";
                         stmt += AddParam(korisnik) + ",";
                         stmt += "" + Rbr.ToString() + ",";
-                        stmt += AddParam(RpaPoz) + ",";
+                        stmt += AddParam(RpaVp) + ",";
                         stmt += AddParam(RpaSif) + ",";
                         stmt += AddParam(RpaNaziv) + ",";
                         stmt += AddParam(RpaJmAms) + ",";
                         stmt += AddParam(RpaKat) + ",";
                         stmt += "" + RpaPakAms.ToString().Replace(",", ".") + ",";
-                        stmt += AddParam(RpaDobSif) + ",";
+                        stmt += AddParam(RpaPor) + ",";
                         stmt += "" + RpaPorStp.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKolAms.ToString().Replace(",", ".") + ",";
                         stmt += "" + RpaKol.ToString().Replace(",", ".") + ",";
