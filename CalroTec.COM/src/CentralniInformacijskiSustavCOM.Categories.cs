@@ -27,12 +27,12 @@ namespace CalroTec.COM
             RestAPI rest = new RestAPI(WooCommerce_RestApi_Url + "/wp-json/wc/v3/", WooCommerce_RestApi_PublicKey, WooCommerce_RestApi_SecretKey);
             WCObject wc = new WCObject(rest);
 
-            var per_page_page = new Dictionary<string, string>();
-            per_page_page.Add("per_page", "10");
-            per_page_page.Add("page", "1");
+            var parameters = new Dictionary<string, string>();
+            parameters.Add("per_page", "10");
+            parameters.Add("page", "1");
 
             // The call blocks on the async request because COM callers need a synchronous result.
-            if (wc.Category.GetAll(per_page_page).GetAwaiter().GetResult().Count > 0)
+            if (wc.Category.GetAll(parameters).GetAwaiter().GetResult().Count > 0)
             {
                 value = test;
             }
@@ -62,7 +62,7 @@ namespace CalroTec.COM
             string vlv_sif = "";
             string vlv_naz = "";
             string vlv_rod = "";
-            string vlv_pomval = "";
+            string vlv_nivo = "";
 
             int vlv_akt = 0;
 
@@ -248,21 +248,21 @@ namespace CalroTec.COM
                         || var_wc_category.image?.name != vlw_imageurl_file)
                         {
                             var_wc_category.name = vlv_naz;
-                            var_wc_category.parent = Convert.ToUInt32(vlvp_webid);
+                            var_wc_category.parent = vlvp_webid;
                             var_wc_category.menu_order = vlv_weborder;
                             var_wc_category.image = new WooCommerceNET.WooCommerce.v2.ProductCategoryImage
                             {
                                 name = vlw_imageurl_file,
                                 src = vlw_imageurl_http,
                             };
-                            var result_update = wc.Category.Update(vlv_webid, var_wc_category).GetAwaiter().GetResult();
+                            wc.Category.Update(vlv_webid, var_wc_category).GetAwaiter().GetResult();
                         }
                         // DWKA_AKT = 1 marks the category for removal. It is still updated first,
                         // then deleted with force set so it skips the trash.
                         if (vlv_akt == 1)
                         {
                             //obrisi ali ga NECE u recikliranje
-                            var result_delete = wc.Category.Delete(vlv_webid, true).GetAwaiter().GetResult();
+                            wc.Category.Delete(vlv_webid, true).GetAwaiter().GetResult();
                         }
                         // Reached only when every shop call above succeeded.
                         result = 1;
@@ -276,7 +276,7 @@ namespace CalroTec.COM
                         //DODAJ
                         var newCategory = new WooCommerceNET.WooCommerce.v3.ProductCategory();
                         newCategory.name = vlv_naz;
-                        newCategory.parent = Convert.ToUInt32(vlvp_webid);
+                        newCategory.parent = vlvp_webid;
                         newCategory.menu_order = vlv_weborder;
                         newCategory.image = new WooCommerceNET.WooCommerce.v2.ProductCategoryImage
                         {
@@ -324,14 +324,14 @@ namespace CalroTec.COM
             {
                 // Pages of 10 are fetched, starting at 1, until a page comes back empty.
                 // Exceptions on this path are not caught.
-                var per_page_page = new Dictionary<string, string>();
-                per_page_page.Add("per_page", "10");
+                var parameters = new Dictionary<string, string>();
+                parameters.Add("per_page", "10");
                 int page = 1;
-                per_page_page.Add("page", page.ToString());
-                bool fetch = false;
-                while (!fetch)
+                parameters.Add("page", page.ToString());
+                bool quit = false;
+                while (!quit)
                 {
-                    List<ProductCategory> var_wc_categories = wc.Category.GetAll(per_page_page).GetAwaiter().GetResult();
+                    List<ProductCategory> var_wc_categories = wc.Category.GetAll(parameters).GetAwaiter().GetResult();
                     if (var_wc_categories.Count > 0)
                     {
                         foreach (var wc_category in var_wc_categories)
@@ -343,7 +343,7 @@ namespace CalroTec.COM
                             vlv_naz = wc_category.name + new string(' ', 120);
                             vlv_naz = vlv_naz.Substring(0, 120).TrimEnd();
                             vlv_rod = Convert.ToString(wc_category.parent);
-                            vlv_pomval = "0";
+                            vlv_nivo = "0";
                             vlw_picture = "";
                             vlv_weborder = Convert.ToInt32(wc_category.menu_order);
                             vlv_webslug = wc_category.slug ?? "";
@@ -382,7 +382,7 @@ namespace CalroTec.COM
                                     // DWKA_AKT 0, and empty user and timestamp. DWKA_ROD holds the
                                     // shop's parent id as text.
                                     query += @"(?,?,?,"
-                                            + "" + vlv_pomval + ",?," + vlv_weborder + ",?," + vlv_webid + "," + "0" + ",'','')";
+                                            + "" + vlv_nivo + ",?," + vlv_weborder + ",?," + vlv_webid + "," + "0" + ",'','')";
                                     command.CommandText = query;
                                     command.Parameters.Clear();
                                     command.Parameters.AddWithValue("?", vlv_sif);
@@ -396,11 +396,11 @@ namespace CalroTec.COM
                             }
                         }
                         page++;
-                        per_page_page["page"] = page.ToString();
+                        parameters["page"] = page.ToString();
                     }
                     else
                     {
-                        fetch = true;
+                        quit = true;
                     }
                 }
                 // Set once the last page is reached. An exception during paging leaves this method
