@@ -81,8 +81,6 @@ namespace CalroTec.COM
                     // kept.
                     foreach (OrderShippingLine shipping in order.shipping_lines)
                     {
-                        Convert.ToInt32(shipping.id);
-
                         lvar_shipping_total = Convert.ToDecimal(shipping.total);
                         lvar_shipping_tax = Convert.ToDecimal(shipping.total_tax);
                     }
@@ -139,10 +137,9 @@ namespace CalroTec.COM
 
                 // Sends an empty fee list with the update, so the order is written back without
                 // the fee lines it was read with.
-                List<OrderFeeLine> order_fees = new List<OrderFeeLine>();
-                order.fee_lines = order_fees;
+                order.fee_lines = new List<OrderFeeLine>();
 
-                wc.Order.Update(Convert.ToUInt32(lvar_orderid), order).GetAwaiter().GetResult();
+                wc.Order.Update(lvar_orderid, order).GetAwaiter().GetResult();
 
                 lvar_retval = 1;
             }
@@ -318,7 +315,7 @@ namespace CalroTec.COM
                                 lvar_web_menu_order = 0;
                                 lvar_web_parent = 0;
                                 // Stores the number of product images.
-                                lvar_web_imagecount = Convert.ToInt32(product.images.Count);
+                                lvar_web_imagecount = product.images.Count;
                                 //u foreach petlji na product.meta_data tražiti gdje je j.key="_woodmart_product_custom_tab_title" i j.value je "PREUZIMANJA"
                                 lvar_web_pdfcount = 0;
                                 // This is a yes/no flag rather than a count: it becomes 1 if any
@@ -326,7 +323,7 @@ namespace CalroTec.COM
                                 // stays 0.
                                 foreach (ProductMeta meta in product.meta_data.ToList())
                                 {
-                                    if (meta.key == "_woodmart_product_custom_tab_title" && (meta.value)?.ToString() == "PREUZIMANJA")
+                                    if (meta.key == "_woodmart_product_custom_tab_title" && meta.value?.ToString() == "PREUZIMANJA")
                                     {
                                         lvar_web_pdfcount = 1;
                                     }
@@ -402,11 +399,9 @@ namespace CalroTec.COM
 
             }
 
-            int lvar_retval=1;
-
             conn.Close();
 
-            return lvar_retval;
+            return 1;
 
         }
 
@@ -416,12 +411,11 @@ namespace CalroTec.COM
         /// </summary>
         public string Sha512HashCOM(string data)
         {
-            string lvar_value = data;
             string lvar_retval = "";
 
             using (var sha512 = SHA512.Create())
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(lvar_value);
+                byte[] bytes = Encoding.UTF8.GetBytes(data);
                 // BitConverter gives uppercase pairs joined by "-", such as "CF-83"; the dashes
                 // are removed and the next line lowercases the result.
                 lvar_retval = BitConverter.ToString(sha512.ComputeHash(bytes)).Replace("-", string.Empty);
