@@ -35,14 +35,13 @@ namespace CalroTec.COM
             var dwat_sif = "";
             var dwat_naz = "";
             var dwat_akt = 0;
-            // These conversions give 0, and 0 is the marker for a record not yet linked to the
-            // store.
-            var dwat_webid = System.Convert.ToUInt32("0");
+            // 0 is the marker for a record not yet linked to the store.
+            uint dwat_webid = 0;
             var dwat_webslug = "";
 
             var dwap_term = "";
             var dwap_nterm = "";
-            var dwap_webid = System.Convert.ToUInt32("0");
+            uint dwap_webid = 0;
             var dwap_webslug = "";
 
             using (OleDbConnection DBDAT = new OleDbConnection())
@@ -69,7 +68,7 @@ namespace CalroTec.COM
                 DBDATExecCommand.CommandType = CommandType.Text;
 
                 //EXEC
-                if ((pvar_call == 1)) //SINGLE ATTRIBUTE ONLY
+                if (pvar_call == 1) //SINGLE ATTRIBUTE ONLY
                 {
                     using (OleDbCommand DBDATCommand = new OleDbCommand())
                     {
@@ -229,10 +228,10 @@ namespace CalroTec.COM
 
                                     //HIERARCHY PARENT
                                     var dwap_rodatr1 = DBDATReader["DWAP_RODATR1"]?.ToString();
-                                    var dwap_rododatr1 = DBDATReader["DWAP_RODTERM1"]?.ToString();
+                                    var dwap_rodterm1 = DBDATReader["DWAP_RODTERM1"]?.ToString();
 
                                     var dwap_rodatr2 = DBDATReader["DWAP_RODATR2"]?.ToString();
-                                    var dwap_rododatr2 = DBDATReader["DWAP_RODTERM2"]?.ToString();
+                                    var dwap_rodterm2 = DBDATReader["DWAP_RODTERM2"]?.ToString();
 
                                     // Convert.ToInt32 throws on DBNull, so DWAT_RODIND1 and
                                     // DWAT_RODIND2 must not be null for any term that is read.
@@ -316,20 +315,20 @@ namespace CalroTec.COM
 
                 }
 
-                if ((pvar_call == 2))
+                if (pvar_call == 2)
                 {
                     //GET ALL ATTRIBUTES
-                    var getproductscategoriestoconnection_filter = new Dictionary<string, string>();
-                    getproductscategoriestoconnection_filter.Add("per_page", 100.ToString());
-                    var getproductscategoriestoconnection_page = 1;
-                    getproductscategoriestoconnection_filter.Add("page", getproductscategoriestoconnection_page.ToString());
+                    var getproductattributestoconnection_filter = new Dictionary<string, string>();
+                    getproductattributestoconnection_filter.Add("per_page", "100");
+                    var getproductattributestoconnection_page = 1;
+                    getproductattributestoconnection_filter.Add("page", getproductattributestoconnection_page.ToString());
 
-                    var getproductscategoriestoconnection_finish = false;
-                    while (getproductscategoriestoconnection_finish == false)
+                    var getproductattributestoconnection_finish = false;
+                    while (getproductattributestoconnection_finish == false)
                     {
                         // The call blocks on the async store call so that it can return a plain
                         // result over COM.
-                        List<ProductAttribute> selectedEntities = wc_Api.Attribute.GetAll(getproductscategoriestoconnection_filter).GetAwaiter().GetResult();
+                        List<ProductAttribute> selectedEntities = wc_Api.Attribute.GetAll(getproductattributestoconnection_filter).GetAwaiter().GetResult();
                         // An empty page ends paging. When no attributes exist at all, nothing is
                         // written but result is still set to 1.
                         if (selectedEntities.Count > 0)
@@ -397,11 +396,11 @@ namespace CalroTec.COM
                                             // A pulled attribute starts with empty hierarchy
                                             // fields, an active flag of 0, and empty user and
                                             // timestamp values.
-                                            sql_command = sql_command + 0.ToString() + ",";
+                                            sql_command = sql_command + "0,";
                                             sql_command = sql_command + "'',";
-                                            sql_command = sql_command + 0.ToString() + ",";
+                                            sql_command = sql_command + "0,";
                                             sql_command = sql_command + "'',";
-                                            sql_command = sql_command + 0.ToString() + ",";
+                                            sql_command = sql_command + "0,";
                                             sql_command = sql_command + "'',";
                                             sql_command = sql_command + "'')";
 
@@ -420,7 +419,7 @@ namespace CalroTec.COM
                                 var getproductattributetermstoconnection_filter = new Dictionary<string, string>();
                                 // Each attribute's terms are read in pages of 100 until the store
                                 // returns an empty page.
-                                getproductattributetermstoconnection_filter.Add("per_page", 100.ToString());
+                                getproductattributetermstoconnection_filter.Add("per_page", "100");
                                 var getproductattributetermstoconnection_page = 1;
                                 getproductattributetermstoconnection_filter.Add("page", getproductattributetermstoconnection_page.ToString());
 
@@ -524,12 +523,12 @@ namespace CalroTec.COM
                                 }
                             }
 
-                            getproductscategoriestoconnection_page = getproductscategoriestoconnection_page + 1;
-                            getproductscategoriestoconnection_filter["page"] = getproductscategoriestoconnection_page.ToString();
+                            getproductattributestoconnection_page = getproductattributestoconnection_page + 1;
+                            getproductattributestoconnection_filter["page"] = getproductattributestoconnection_page.ToString();
                         }
                         else
                         {
-                            getproductscategoriestoconnection_finish = true;
+                            getproductattributestoconnection_finish = true;
                         }
 
                     }
