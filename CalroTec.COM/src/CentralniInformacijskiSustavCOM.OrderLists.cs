@@ -27,9 +27,9 @@ namespace CalroTec.COM
 
             // Desired Dates
             DateTime datumOd = new DateTime(
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(0, 4)), //year (int)
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(4, 2)), //month (int)
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(6, 2)), //day (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(0, 4)), //year (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(4, 2)), //month (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(6, 2)), //day (int)
             0, //hour (int)
             0, //minute (int)
             0 //second (int)
@@ -38,9 +38,9 @@ namespace CalroTec.COM
             // The end date is set to 23:59:59 so that orders placed on the last day are still
             // inside the "before" filter.
             DateTime datumDo = new DateTime(
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(0, 4)), //year (int)
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(4, 2)), //month (int)
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(6, 2)), //day (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(0, 4)), //year (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(4, 2)), //month (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(6, 2)), //day (int)
             23, //hour (int)
             59, //minute (int)
             59  //second (int)
@@ -78,7 +78,7 @@ namespace CalroTec.COM
                 }
             }
 
-            return Convert.ToInt32(ukupnoRacuna);
+            return ukupnoRacuna;
 
         }
 
@@ -95,43 +95,41 @@ namespace CalroTec.COM
 
             // Desired Dates
             DateTime datumOd = new DateTime(
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(0, 4)), //year (int)
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(4, 2)), //month (int)
-            (int)Convert.ToInt32(pvar_razdoblje_od.Substring(6, 2)), //day (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(0, 4)), //year (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(4, 2)), //month (int)
+            Convert.ToInt32(pvar_razdoblje_od.Substring(6, 2)), //day (int)
             0, //hour (int)
             0, //minute (int)
             0 //second (int)
             );
 
             DateTime datumDo = new DateTime(
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(0, 4)), //year (int)
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(4, 2)), //month (int)
-            (int)Convert.ToInt32(pvar_razdoblje_do.Substring(6, 2)), //day (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(0, 4)), //year (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(4, 2)), //month (int)
+            Convert.ToInt32(pvar_razdoblje_do.Substring(6, 2)), //day (int)
             23, //hour (int)
             59, //minute (int)
             59  //second (int)
             );
 
-            int velicinaNiza = pvar_limit;
-            int stranica_resta = pvar_offset;
             // The array always has exactly pvar_limit slots. Slots with no order keep "0", and a
             // limit of 0 gives an empty array.
-            string[] nizRacuna = new string[velicinaNiza];
+            string[] nizRacuna = new string[pvar_limit];
 
             // Niz se polni s nulama
-            for (int i = 0; i < velicinaNiza; i++)
+            for (int i = 0; i < pvar_limit; i++)
             {
                 nizRacuna[i] = "0";
             }
 
             // Configura filters
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            parameters.Add("per_page", velicinaNiza.ToString());
+            parameters.Add("per_page", pvar_limit.ToString());
             parameters.Add("after", datumOd.ToString("u"));
             parameters.Add("before", datumDo.ToString("u"));
             // The offset is passed straight through as the page number, with pages the size of the
             // limit, so limit 50 and offset 3 return the orders in positions 101 to 150.
-            parameters.Add("page", stranica_resta.ToString());
+            parameters.Add("page", pvar_offset.ToString());
 
             // Get Orders
             List<Order> orderList = wc.Order.GetAll(parameters).GetAwaiter().GetResult();
@@ -140,7 +138,7 @@ namespace CalroTec.COM
             {
 
                 // Update niz with orders for this page
-                for (int i = 0; i < orderList.Count(); i++)
+                for (int i = 0; i < orderList.Count; i++)
                 {
                     // The server returns at most per_page orders, so the index stays inside the
                     // array.
