@@ -288,19 +288,19 @@ namespace CalroTec.COM
 
                             wl_dwoz_webid = System.Convert.ToUInt32(tag.id);
 
-                            using (OleDbCommand wl_DPor_SynNew_dbCommand = new OleDbCommand())
+                            using (OleDbCommand wl_DWoz_SynNew_dbCommand = new OleDbCommand())
                             {
-                                wl_DPor_SynNew_dbCommand.Connection = wl_DWoz_dbConnection;
-                                wl_DPor_SynNew_dbCommand.CommandType = System.Data.CommandType.Text;
+                                wl_DWoz_SynNew_dbCommand.Connection = wl_DWoz_dbConnection;
+                                wl_DWoz_SynNew_dbCommand.CommandType = System.Data.CommandType.Text;
 
                                 // Matching is by shop id, not by key, so a row pushed earlier with
                                 // its own key is updated rather than duplicated.
-                                wl_DPor_SynNew_dbCommand.CommandText = "SELECT * FROM DWOZ WHERE DWOZ_WEBID = " + wl_dwoz_webid.ToString();
+                                wl_DWoz_SynNew_dbCommand.CommandText = "SELECT * FROM DWOZ WHERE DWOZ_WEBID = " + wl_dwoz_webid.ToString();
 
 
-                                using (OleDbDataReader wl_DProd_SynNew_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
+                                using (OleDbDataReader wl_DWoz_SynNew_dataReader = wl_DWoz_SynNew_dbCommand.ExecuteReader())
                                 {
-                                    if (wl_DProd_SynNew_dataReader.HasRows)
+                                    if (wl_DWoz_SynNew_dataReader.HasRows)
                                     {
                                         wl_query = "";
                                         wl_query += "UPDATE DWOZ SET ";
@@ -323,7 +323,7 @@ namespace CalroTec.COM
                                         wl_query += "VALUES ";
                                         // New rows start as not active (AKT 0), with empty user
                                         // and timestamp fields.
-                                        wl_query = wl_query + "(?,?,?," + wl_dwoz_webid.ToString() + "," + 0.ToString() + ",'','')";
+                                        wl_query = wl_query + "(?,?,?," + wl_dwoz_webid.ToString() + ",0,'','')";
 
                                         wl_DWoz_dbCommand.CommandText = wl_query;
                                         wl_DWoz_dbCommand.Parameters.Clear();
@@ -333,7 +333,7 @@ namespace CalroTec.COM
                                         wl_DWoz_dbCommand.ExecuteNonQuery();
                                     }
 
-                                    wl_DProd_SynNew_dataReader.Close();                                    
+                                    wl_DWoz_SynNew_dataReader.Close();                                    
                                 }
                             }
 
@@ -425,25 +425,25 @@ namespace CalroTec.COM
                 wl_DPor_SynNew_dbCommand.CommandText = "SELECT * FROM DPOR WHERE DPOR_SIF = ? ORDER BY DPOR_SIF";
                 wl_DPor_SynNew_dbCommand.Parameters.AddWithValue("@DPOR_SIF", pvar_dpor_sif ?? "");
 
-                using (OleDbDataReader po_DPor_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
+                using (OleDbDataReader wl_DPor_SynNew_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
 
                 {
-                    if (po_DPor_dataReader.HasRows)
+                    if (wl_DPor_SynNew_dataReader.HasRows)
 
                     {
-                        while (po_DPor_dataReader.Read())
+                        while (wl_DPor_SynNew_dataReader.Read())
 
                         {
-                            wl_dpor_sif = (po_DPor_dataReader["DPOR_SIF"] == null) ? "" : po_DPor_dataReader["DPOR_SIF"].ToString();
-                            wl_dpor_naz = (po_DPor_dataReader["DPOR_NAZ"] == null) ? "" : po_DPor_dataReader["DPOR_NAZ"].ToString();
+                            wl_dpor_sif = (wl_DPor_SynNew_dataReader["DPOR_SIF"] == null) ? "" : wl_DPor_SynNew_dataReader["DPOR_SIF"].ToString();
+                            wl_dpor_naz = (wl_DPor_SynNew_dataReader["DPOR_NAZ"] == null) ? "" : wl_DPor_SynNew_dataReader["DPOR_NAZ"].ToString();
                             // The local rate amount comes from DPOR_SP1 and is used only when a
                             // new shop rate is created. Existing shop rates keep their own rate.
-                            wl_dpor_iznos = Convert.ToDecimal(po_DPor_dataReader["DPOR_SP1"]);
+                            wl_dpor_iznos = Convert.ToDecimal(wl_DPor_SynNew_dataReader["DPOR_SP1"]);
 
-                            wl_dpor_akt = Convert.ToInt32(po_DPor_dataReader["DPOR_AKT"]);
+                            wl_dpor_akt = Convert.ToInt32(wl_DPor_SynNew_dataReader["DPOR_AKT"]);
 
-                            wl_dpor_webid = Convert.ToInt32(po_DPor_dataReader["DPOR_WEBID"]);
-                            wl_dpor_webslug = (po_DPor_dataReader["DPOR_WEBSLUG"] == null) ? "" : po_DPor_dataReader["DPOR_WEBSLUG"].ToString();
+                            wl_dpor_webid = Convert.ToInt32(wl_DPor_SynNew_dataReader["DPOR_WEBID"]);
+                            wl_dpor_webslug = (wl_DPor_SynNew_dataReader["DPOR_WEBSLUG"] == null) ? "" : wl_DPor_SynNew_dataReader["DPOR_WEBSLUG"].ToString();
 
                             int wl_find_rate = 0;
                             int wl_find = 0;
@@ -452,8 +452,7 @@ namespace CalroTec.COM
                             try
                             {
 
-                                var taxClassTask = wc.TaxClass.GetAll();
-                                var taxClasses = taxClassTask.GetAwaiter().GetResult();
+                                var taxClasses = wc.TaxClass.GetAll().GetAwaiter().GetResult();
 
                                 if (taxClasses.Count > 0)
                                 {
@@ -488,11 +487,10 @@ namespace CalroTec.COM
                                     taxClass.name = wl_dpor_sif;
                                     taxClass.slug = wl_dpor_sif;
 
-                                    var tax_class = wc.TaxClass.Add(taxClass);
                                     // If creation fails, wl_dpor_webslug keeps the value read from
                                     // DPOR_WEBSLUG. The rate below is then matched or created
                                     // under that slug.
-                                    wl_dpor_webslug = tax_class.GetAwaiter().GetResult().slug;
+                                    wl_dpor_webslug = wc.TaxClass.Add(taxClass).GetAwaiter().GetResult().slug;
 
                                 }
 
@@ -510,8 +508,7 @@ namespace CalroTec.COM
 
                             {
 
-                                var taxRateTask = wc.TaxRate.GetAll();
-                                var taxRates = taxRateTask.GetAwaiter().GetResult();
+                                var taxRates = wc.TaxRate.GetAll().GetAwaiter().GetResult();
                                 if (taxRates.Count > 0)
                                 {
                                     foreach (var tx in taxRates)
@@ -607,7 +604,7 @@ namespace CalroTec.COM
 
                     }
 
-                    po_DPor_dataReader.Close();
+                    wl_DPor_SynNew_dataReader.Close();
 
                 }
 
@@ -622,8 +619,7 @@ namespace CalroTec.COM
 
                 // Called without paging parameters, unlike the tag pull, so only what the shop
                 // returns for one default request is processed.
-                var taxRateTask = wc.TaxRate.GetAll();
-                var taxRates = taxRateTask.GetAwaiter().GetResult();
+                var taxRates = wc.TaxRate.GetAll().GetAwaiter().GetResult();
 
 
                 if (taxRates.Count > 0)
@@ -650,10 +646,10 @@ namespace CalroTec.COM
                             wl_DPor_SynNew_dbCommand.Parameters.AddWithValue("@DPOR_SIF", wl_dpor_sif);
 
 
-                            using (OleDbDataReader wl_DProd_SynNew_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
+                            using (OleDbDataReader wl_DPor_SynNew_dataReader = wl_DPor_SynNew_dbCommand.ExecuteReader())
 
                             {
-                                if (wl_DProd_SynNew_dataReader.HasRows)
+                                if (wl_DPor_SynNew_dataReader.HasRows)
 
                                 {
 
@@ -677,7 +673,7 @@ namespace CalroTec.COM
                                     wl_DPor_dbCommand.ExecuteNonQuery();
                                 }
 
-                                wl_DProd_SynNew_dataReader.Close();
+                                wl_DPor_SynNew_dataReader.Close();
 
 
                             }
